@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Seltavex.Metadata
+{
+	/// <summary>
+	/// Row token for the FieldRVA table. Value is the row number within the table, without the 0x1D
+	/// table byte of a raw IL token.
+	/// </summary>
+	public readonly struct FieldRVAToken
+		: IEquatable<FieldRVAToken>
+	{
+		public FieldRVAToken(MDSkimmer skimmer, uint value)
+		{
+			this.Skimmer = skimmer;
+			this.Value = value;
+		}
+
+		public MDSkimmer Skimmer { get; }
+		public uint Value { get; }
+
+		public FieldRVARow GetRow()
+		{
+			return this.Skimmer.GetFieldRVA(in this);
+		}
+
+		[ExcludeFromCodeCoverage]
+		public uint ToRawILToken()
+		{
+			// Adds the FieldRVA table byte into the top 8 bits. Value must fit in 24 bits or it
+			// corrupts that byte, e.g. row 3 gives 0x1D000003.
+			return this.Value | ((uint)0x1D000000);
+		}
+
+		[ExcludeFromCodeCoverage]
+		public static FieldRVAToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
+		{
+			// Only the top byte names the table, so any other table's token is rejected before the
+			// low 24 row bits are kept.
+			if ((rawToken & 0xFF000000u) != 0x1D000000u)
+			{
+				throw new InvalidOperationException("The token is not of the right type");
+			}
+			return new FieldRVAToken(skimmer, rawToken & 0xFFFFFF);
+		}
+
+		public override int GetHashCode()
+		{
+			return this.Skimmer.GetHashCode() ^ (int)this.Value;
+		}
+
+		[Obsolete("Use FastEquals")]
+		public bool Equals(FieldRVAToken other) => this.FastEquals(in other);
+		[Obsolete("Use FastEquals")]
+		public override bool Equals(object other) => other is FieldRVAToken token && this.FastEquals(in token);
+
+		[Conditional("DEBUG")]
+		public void Validate()
+		{
+			// Value may equal rowcount + 1 so that an end-exclusive bound one past the last row
+			// still passes; larger values throw.
+			if (this.Skimmer.ValidateTokens && this.Value > this.Skimmer.GetRowCount(TableIndex.FieldRVA) + 1)
+			{
+				throw new InvalidTokenException($"FieldRVAToken {this} is outside the rowcount {this.Skimmer.GetRowCount(TableIndex.FieldRVA)}.");
+			}
+		}
+
+		public override string ToString()
+		{
+			return $"FieldRVAToken: {this.Value}";
+		}
+
+		/// <inheritdoc cref="FastEquals(in FieldRVAToken, in FieldRVAToken)"/>
+		public bool FastEquals(in FieldRVAToken other)
+		{
+			return FastEquals(in this, in other);
+		}
+
+		/// <summary>
+		/// Checks to see if the two tokens are equal. WARNING: This checks identity since MDSkimmer has no equality implementation.
+		/// </summary>
+		public static bool FastEquals(in FieldRVAToken token1, in FieldRVAToken token2)
+		{
+			// Compares the skimmer by reference, so equal rows from separate skimmers are unequal.
+			return token1.Value == token2.Value && object.ReferenceEquals(token1.Skimmer, token2.Skimmer);
+		}
+
+		[Obsolete("Use FastEquals")]
+		public static bool operator ==(FieldRVAToken token1, FieldRVAToken token2) => FastEquals(in token1, in token2);
+		[Obsolete("Use !FastEquals")]
+		public static bool operator !=(FieldRVAToken token1, FieldRVAToken token2) => !FastEquals(in token1, in token2);
+		/// <summary>
+		/// Ordering compares Value only and ignores Skimmer, unlike equality.
+		/// </summary>
+		public static bool operator <(FieldRVAToken token1, FieldRVAToken token2) => token1.Value < token2.Value;
+		public static bool operator <=(FieldRVAToken token1, FieldRVAToken token2) => token1.Value <= token2.Value;
+		public static bool operator >(FieldRVAToken token1, FieldRVAToken token2) => token1.Value > token2.Value;
+		public static bool operator >=(FieldRVAToken token1, FieldRVAToken token2) => token1.Value >= token2.Value;
+		public static FieldRVAToken operator +(FieldRVAToken token, uint i) => new FieldRVAToken(token.Skimmer, token.Value + i);
+		public static FieldRVAToken operator ++(FieldRVAToken token) => token + 1;
+		public static FieldRVAToken operator -(FieldRVAToken token, uint i) => new FieldRVAToken(token.Skimmer, token.Value - i);
+		public static FieldRVAToken operator --(FieldRVAToken token) => token - 1;
+		/// <summary>
+		/// Yields from this token up to and including stopToken. Nothing is yielded when stopToken
+		/// is below this token.
+		/// </summary>
+		public IEnumerable<FieldRVAToken> RangeTo(FieldRVAToken stopToken)
+		{
+			for (var token = this; token <= stopToken; ++token)
+			{
+				yield return token;
+			}
+		}
+	}
+}
