@@ -26,7 +26,7 @@ public class MDSkimmer : IDisposable
 {
     // ModuleTableInfo
     #region Table Information
-    uint ModuleTokenSize => GetRowCount(TableIndex.Module) <= ushort.MaxValue ? 2 : 4;
+    uint ModuleTokenSize => GetRowCount(TableIndex.Module) <= ushort.MaxValue ? 2u : 4u;
     /// <summary>
     /// Cached after first use. This is valid because the heap widths it depends on are fixed in the
     /// constructor.
@@ -138,7 +138,7 @@ public class MDSkimmer : IDisposable
 
 // TypeRefTableInfo
     #region Table Information
-    uint TypeRefTokenSize => GetRowCount(TableIndex.TypeRef) <= ushort.MaxValue ? 2 : 4;
+    uint TypeRefTokenSize => GetRowCount(TableIndex.TypeRef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _TypeRefRowSize;
     /// <summary>
     /// ResolutionScope is a coded index, so this row's width depends on the Module, ModuleRef,
@@ -225,7 +225,7 @@ public class MDSkimmer : IDisposable
 
 // TypeDefTableInfo
     #region Table Information
-    uint TypeDefTokenSize => GetRowCount(TableIndex.TypeDef) <= ushort.MaxValue ? 2 : 4;
+    uint TypeDefTokenSize => GetRowCount(TableIndex.TypeDef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _TypeDefRowSize;
     /// <summary>
     /// The Field and MethodDef column widths depend on those tables' row counts, not on TypeDef's
@@ -322,7 +322,7 @@ public class MDSkimmer : IDisposable
 
 // FieldTableInfo
     #region Table Information
-    uint FieldTokenSize => GetRowCount(TableIndex.Field) <= ushort.MaxValue ? 2 : 4;
+    uint FieldTokenSize => GetRowCount(TableIndex.Field) <= ushort.MaxValue ? 2u : 4u;
     private uint? _FieldRowSize;
     uint FieldRowSize => _FieldRowSize ??= (
          sizeof(UInt16) +
@@ -402,7 +402,7 @@ public class MDSkimmer : IDisposable
 
 // MethodDefTableInfo
     #region Table Information
-    uint MethodDefTokenSize => GetRowCount(TableIndex.MethodDef) <= ushort.MaxValue ? 2 : 4;
+    uint MethodDefTokenSize => GetRowCount(TableIndex.MethodDef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _MethodDefRowSize;
     uint MethodDefRowSize => _MethodDefRowSize ??= (
          sizeof(UInt32) +
@@ -493,7 +493,7 @@ public class MDSkimmer : IDisposable
 
 // ParamTableInfo
     #region Table Information
-    uint ParamTokenSize => GetRowCount(TableIndex.Param) <= ushort.MaxValue ? 2 : 4;
+    uint ParamTokenSize => GetRowCount(TableIndex.Param) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ParamRowSize;
     uint ParamRowSize => _ParamRowSize ??= (
          sizeof(UInt16) +
@@ -572,7 +572,7 @@ public class MDSkimmer : IDisposable
 
 // InterfaceImplTableInfo
     #region Table Information
-    uint InterfaceImplTokenSize => GetRowCount(TableIndex.InterfaceImpl) <= ushort.MaxValue ? 2 : 4;
+    uint InterfaceImplTokenSize => GetRowCount(TableIndex.InterfaceImpl) <= ushort.MaxValue ? 2u : 4u;
     private uint? _InterfaceImplRowSize;
     uint InterfaceImplRowSize => _InterfaceImplRowSize ??= (
          TypeDefTokenSize +
@@ -649,7 +649,7 @@ public class MDSkimmer : IDisposable
 
 // MemberRefTableInfo
     #region Table Information
-    uint MemberRefTokenSize => GetRowCount(TableIndex.MemberRef) <= ushort.MaxValue ? 2 : 4;
+    uint MemberRefTokenSize => GetRowCount(TableIndex.MemberRef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _MemberRefRowSize;
     uint MemberRefRowSize => _MemberRefRowSize ??= (
          MemberRefParentTokenSize +
@@ -730,7 +730,7 @@ public class MDSkimmer : IDisposable
 
 // ConstantTableInfo
     #region Table Information
-    uint ConstantTokenSize => GetRowCount(TableIndex.Constant) <= ushort.MaxValue ? 2 : 4;
+    uint ConstantTokenSize => GetRowCount(TableIndex.Constant) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ConstantRowSize;
     /// <summary>
     /// Two single-byte columns, the type and a padding byte, come before the Parent coded index.
@@ -816,7 +816,7 @@ public class MDSkimmer : IDisposable
 
 // CustomAttributeTableInfo
     #region Table Information
-    uint CustomAttributeTokenSize => GetRowCount(TableIndex.CustomAttribute) <= ushort.MaxValue ? 2 : 4;
+    uint CustomAttributeTokenSize => GetRowCount(TableIndex.CustomAttribute) <= ushort.MaxValue ? 2u : 4u;
     private uint? _CustomAttributeRowSize;
     uint CustomAttributeRowSize => _CustomAttributeRowSize ??= (
          HasCustomAttributeTokenSize +
@@ -897,7 +897,7 @@ public class MDSkimmer : IDisposable
 
 // FieldMarshalTableInfo
     #region Table Information
-    uint FieldMarshalTokenSize => GetRowCount(TableIndex.FieldMarshal) <= ushort.MaxValue ? 2 : 4;
+    uint FieldMarshalTokenSize => GetRowCount(TableIndex.FieldMarshal) <= ushort.MaxValue ? 2u : 4u;
     private uint? _FieldMarshalRowSize;
     uint FieldMarshalRowSize => _FieldMarshalRowSize ??= (
          HasFieldMarshalTokenSize +
@@ -974,7 +974,7 @@ public class MDSkimmer : IDisposable
 
 // DeclSecurityTableInfo
     #region Table Information
-    uint DeclSecurityTokenSize => GetRowCount(TableIndex.DeclSecurity) <= ushort.MaxValue ? 2 : 4;
+    uint DeclSecurityTokenSize => GetRowCount(TableIndex.DeclSecurity) <= ushort.MaxValue ? 2u : 4u;
     private uint? _DeclSecurityRowSize;
     uint DeclSecurityRowSize => _DeclSecurityRowSize ??= (
          sizeof(UInt16) +
@@ -1054,7 +1054,7 @@ public class MDSkimmer : IDisposable
 
 // ClassLayoutTableInfo
     #region Table Information
-    uint ClassLayoutTokenSize => GetRowCount(TableIndex.ClassLayout) <= ushort.MaxValue ? 2 : 4;
+    uint ClassLayoutTokenSize => GetRowCount(TableIndex.ClassLayout) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ClassLayoutRowSize;
     uint ClassLayoutRowSize => _ClassLayoutRowSize ??= (
          sizeof(UInt16) +
@@ -1133,7 +1133,7 @@ public class MDSkimmer : IDisposable
 
 // FieldLayoutTableInfo
     #region Table Information
-    uint FieldLayoutTokenSize => GetRowCount(TableIndex.FieldLayout) <= ushort.MaxValue ? 2 : 4;
+    uint FieldLayoutTokenSize => GetRowCount(TableIndex.FieldLayout) <= ushort.MaxValue ? 2u : 4u;
     private uint? _FieldLayoutRowSize;
     uint FieldLayoutRowSize => _FieldLayoutRowSize ??= (
          sizeof(UInt32) +
@@ -1209,7 +1209,7 @@ public class MDSkimmer : IDisposable
 
 // StandAloneSigTableInfo
     #region Table Information
-    uint StandAloneSigTokenSize => GetRowCount(TableIndex.StandAloneSig) <= ushort.MaxValue ? 2 : 4;
+    uint StandAloneSigTokenSize => GetRowCount(TableIndex.StandAloneSig) <= ushort.MaxValue ? 2u : 4u;
     private uint? _StandAloneSigRowSize;
     uint StandAloneSigRowSize => _StandAloneSigRowSize ??= (
          BlobTokenSize);
@@ -1282,7 +1282,7 @@ public class MDSkimmer : IDisposable
 
 // EventMapTableInfo
     #region Table Information
-    uint EventMapTokenSize => GetRowCount(TableIndex.EventMap) <= ushort.MaxValue ? 2 : 4;
+    uint EventMapTokenSize => GetRowCount(TableIndex.EventMap) <= ushort.MaxValue ? 2u : 4u;
     private uint? _EventMapRowSize;
     uint EventMapRowSize => _EventMapRowSize ??= (
          TypeDefTokenSize +
@@ -1359,7 +1359,7 @@ public class MDSkimmer : IDisposable
 
 // EventTableInfo
     #region Table Information
-    uint EventTokenSize => GetRowCount(TableIndex.Event) <= ushort.MaxValue ? 2 : 4;
+    uint EventTokenSize => GetRowCount(TableIndex.Event) <= ushort.MaxValue ? 2u : 4u;
     private uint? _EventRowSize;
     uint EventRowSize => _EventRowSize ??= (
          sizeof(UInt16) +
@@ -1439,7 +1439,7 @@ public class MDSkimmer : IDisposable
 
 // PropertyMapTableInfo
     #region Table Information
-    uint PropertyMapTokenSize => GetRowCount(TableIndex.PropertyMap) <= ushort.MaxValue ? 2 : 4;
+    uint PropertyMapTokenSize => GetRowCount(TableIndex.PropertyMap) <= ushort.MaxValue ? 2u : 4u;
     private uint? _PropertyMapRowSize;
     uint PropertyMapRowSize => _PropertyMapRowSize ??= (
          TypeDefTokenSize +
@@ -1516,7 +1516,7 @@ public class MDSkimmer : IDisposable
 
 // PropertyTableInfo
     #region Table Information
-    uint PropertyTokenSize => GetRowCount(TableIndex.Property) <= ushort.MaxValue ? 2 : 4;
+    uint PropertyTokenSize => GetRowCount(TableIndex.Property) <= ushort.MaxValue ? 2u : 4u;
     private uint? _PropertyRowSize;
     uint PropertyRowSize => _PropertyRowSize ??= (
          sizeof(UInt16) +
@@ -1596,7 +1596,7 @@ public class MDSkimmer : IDisposable
 
 // MethodSemanticsTableInfo
     #region Table Information
-    uint MethodSemanticsTokenSize => GetRowCount(TableIndex.MethodSemantics) <= ushort.MaxValue ? 2 : 4;
+    uint MethodSemanticsTokenSize => GetRowCount(TableIndex.MethodSemantics) <= ushort.MaxValue ? 2u : 4u;
     private uint? _MethodSemanticsRowSize;
     uint MethodSemanticsRowSize => _MethodSemanticsRowSize ??= (
          sizeof(UInt16) +
@@ -1676,7 +1676,7 @@ public class MDSkimmer : IDisposable
 
 // MethodImplTableInfo
     #region Table Information
-    uint MethodImplTokenSize => GetRowCount(TableIndex.MethodImpl) <= ushort.MaxValue ? 2 : 4;
+    uint MethodImplTokenSize => GetRowCount(TableIndex.MethodImpl) <= ushort.MaxValue ? 2u : 4u;
     private uint? _MethodImplRowSize;
     uint MethodImplRowSize => _MethodImplRowSize ??= (
          TypeDefTokenSize +
@@ -1757,7 +1757,7 @@ public class MDSkimmer : IDisposable
 
 // ModuleRefTableInfo
     #region Table Information
-    uint ModuleRefTokenSize => GetRowCount(TableIndex.ModuleRef) <= ushort.MaxValue ? 2 : 4;
+    uint ModuleRefTokenSize => GetRowCount(TableIndex.ModuleRef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ModuleRefRowSize;
     uint ModuleRefRowSize => _ModuleRefRowSize ??= (
          StringTokenSize);
@@ -1830,7 +1830,7 @@ public class MDSkimmer : IDisposable
 
 // TypeSpecTableInfo
     #region Table Information
-    uint TypeSpecTokenSize => GetRowCount(TableIndex.TypeSpec) <= ushort.MaxValue ? 2 : 4;
+    uint TypeSpecTokenSize => GetRowCount(TableIndex.TypeSpec) <= ushort.MaxValue ? 2u : 4u;
     private uint? _TypeSpecRowSize;
     uint TypeSpecRowSize => _TypeSpecRowSize ??= (
          BlobTokenSize);
@@ -1903,7 +1903,7 @@ public class MDSkimmer : IDisposable
 
 // ImplMapTableInfo
     #region Table Information
-    uint ImplMapTokenSize => GetRowCount(TableIndex.ImplMap) <= ushort.MaxValue ? 2 : 4;
+    uint ImplMapTokenSize => GetRowCount(TableIndex.ImplMap) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ImplMapRowSize;
     uint ImplMapRowSize => _ImplMapRowSize ??= (
          sizeof(UInt16) +
@@ -1987,7 +1987,7 @@ public class MDSkimmer : IDisposable
 
 // FieldRVATableInfo
     #region Table Information
-    uint FieldRVATokenSize => GetRowCount(TableIndex.FieldRVA) <= ushort.MaxValue ? 2 : 4;
+    uint FieldRVATokenSize => GetRowCount(TableIndex.FieldRVA) <= ushort.MaxValue ? 2u : 4u;
     private uint? _FieldRVARowSize;
     uint FieldRVARowSize => _FieldRVARowSize ??= (
          sizeof(UInt32) +
@@ -2063,7 +2063,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyTableInfo
     #region Table Information
-    uint AssemblyTokenSize => GetRowCount(TableIndex.Assembly) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyTokenSize => GetRowCount(TableIndex.Assembly) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyRowSize;
     uint AssemblyRowSize => _AssemblyRowSize ??= (
          sizeof(UInt32) +
@@ -2162,7 +2162,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyProcessorTableInfo
     #region Table Information
-    uint AssemblyProcessorTokenSize => GetRowCount(TableIndex.AssemblyProcessor) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyProcessorTokenSize => GetRowCount(TableIndex.AssemblyProcessor) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyProcessorRowSize;
     uint AssemblyProcessorRowSize => _AssemblyProcessorRowSize ??= (
          sizeof(UInt32));
@@ -2234,7 +2234,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyOSTableInfo
     #region Table Information
-    uint AssemblyOSTokenSize => GetRowCount(TableIndex.AssemblyOS) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyOSTokenSize => GetRowCount(TableIndex.AssemblyOS) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyOSRowSize;
     uint AssemblyOSRowSize => _AssemblyOSRowSize ??= (
          sizeof(UInt32) +
@@ -2312,7 +2312,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyRefTableInfo
     #region Table Information
-    uint AssemblyRefTokenSize => GetRowCount(TableIndex.AssemblyRef) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyRefTokenSize => GetRowCount(TableIndex.AssemblyRef) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyRefRowSize;
     uint AssemblyRefRowSize => _AssemblyRefRowSize ??= (
          sizeof(UInt16) +
@@ -2412,7 +2412,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyRefProcessorTableInfo
     #region Table Information
-    uint AssemblyRefProcessorTokenSize => GetRowCount(TableIndex.AssemblyRefProcessor) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyRefProcessorTokenSize => GetRowCount(TableIndex.AssemblyRefProcessor) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyRefProcessorRowSize;
     uint AssemblyRefProcessorRowSize => _AssemblyRefProcessorRowSize ??= (
          sizeof(UInt32) +
@@ -2488,7 +2488,7 @@ public class MDSkimmer : IDisposable
 
 // AssemblyRefOSTableInfo
     #region Table Information
-    uint AssemblyRefOSTokenSize => GetRowCount(TableIndex.AssemblyRefOS) <= ushort.MaxValue ? 2 : 4;
+    uint AssemblyRefOSTokenSize => GetRowCount(TableIndex.AssemblyRefOS) <= ushort.MaxValue ? 2u : 4u;
     private uint? _AssemblyRefOSRowSize;
     uint AssemblyRefOSRowSize => _AssemblyRefOSRowSize ??= (
          sizeof(UInt32) +
@@ -2570,7 +2570,7 @@ public class MDSkimmer : IDisposable
 
 // FileTableInfo
     #region Table Information
-    uint FileTokenSize => GetRowCount(TableIndex.File) <= ushort.MaxValue ? 2 : 4;
+    uint FileTokenSize => GetRowCount(TableIndex.File) <= ushort.MaxValue ? 2u : 4u;
     private uint? _FileRowSize;
     uint FileRowSize => _FileRowSize ??= (
          sizeof(UInt32) +
@@ -2650,7 +2650,7 @@ public class MDSkimmer : IDisposable
 
 // ExportedTypeTableInfo
     #region Table Information
-    uint ExportedTypeTokenSize => GetRowCount(TableIndex.ExportedType) <= ushort.MaxValue ? 2 : 4;
+    uint ExportedTypeTokenSize => GetRowCount(TableIndex.ExportedType) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ExportedTypeRowSize;
     uint ExportedTypeRowSize => _ExportedTypeRowSize ??= (
          sizeof(UInt32) +
@@ -2738,7 +2738,7 @@ public class MDSkimmer : IDisposable
 
 // ManifestResourceTableInfo
     #region Table Information
-    uint ManifestResourceTokenSize => GetRowCount(TableIndex.ManifestResource) <= ushort.MaxValue ? 2 : 4;
+    uint ManifestResourceTokenSize => GetRowCount(TableIndex.ManifestResource) <= ushort.MaxValue ? 2u : 4u;
     private uint? _ManifestResourceRowSize;
     uint ManifestResourceRowSize => _ManifestResourceRowSize ??= (
          sizeof(UInt32) +
@@ -2821,7 +2821,7 @@ public class MDSkimmer : IDisposable
 
 // NestedClassTableInfo
     #region Table Information
-    uint NestedClassTokenSize => GetRowCount(TableIndex.NestedClass) <= ushort.MaxValue ? 2 : 4;
+    uint NestedClassTokenSize => GetRowCount(TableIndex.NestedClass) <= ushort.MaxValue ? 2u : 4u;
     private uint? _NestedClassRowSize;
     uint NestedClassRowSize => _NestedClassRowSize ??= (
          TypeDefTokenSize +
@@ -2898,7 +2898,7 @@ public class MDSkimmer : IDisposable
 
 // GenericParamTableInfo
     #region Table Information
-    uint GenericParamTokenSize => GetRowCount(TableIndex.GenericParam) <= ushort.MaxValue ? 2 : 4;
+    uint GenericParamTokenSize => GetRowCount(TableIndex.GenericParam) <= ushort.MaxValue ? 2u : 4u;
     private uint? _GenericParamRowSize;
     uint GenericParamRowSize => _GenericParamRowSize ??= (
          sizeof(UInt16) +
@@ -2981,7 +2981,7 @@ public class MDSkimmer : IDisposable
 
 // MethodSpecTableInfo
     #region Table Information
-    uint MethodSpecTokenSize => GetRowCount(TableIndex.MethodSpec) <= ushort.MaxValue ? 2 : 4;
+    uint MethodSpecTokenSize => GetRowCount(TableIndex.MethodSpec) <= ushort.MaxValue ? 2u : 4u;
     private uint? _MethodSpecRowSize;
     uint MethodSpecRowSize => _MethodSpecRowSize ??= (
          MethodDefOrRefTokenSize +
@@ -3058,7 +3058,7 @@ public class MDSkimmer : IDisposable
 
 // GenericParamConstraintTableInfo
     #region Table Information
-    uint GenericParamConstraintTokenSize => GetRowCount(TableIndex.GenericParamConstraint) <= ushort.MaxValue ? 2 : 4;
+    uint GenericParamConstraintTokenSize => GetRowCount(TableIndex.GenericParamConstraint) <= ushort.MaxValue ? 2u : 4u;
     private uint? _GenericParamConstraintRowSize;
     uint GenericParamConstraintRowSize => _GenericParamConstraintRowSize ??= (
          GenericParamTokenSize +
@@ -3358,10 +3358,10 @@ public class MDSkimmer : IDisposable
             // We decide whether or not we have a MSIL or X86 assembly here.
             switch (Explorer.MachineType) {
                 case MachineType.I386: // x86
-                    var required32BitMask = CorFlags.Required32Bit;
+                    var required32BitMask = CorFlags.Requires32Bit;
                     // Prefer32Bit is tested before Required32Bit. An image with both flags set is
                     // reported as MSIL, not X86.
-                    if ((CorFlags & CorFlags.Prefer32Bit) != 0) {
+                    if ((CorFlags & CorFlags.Prefers32Bit) != 0) {
                         Architecture = ManagedArchitecture.MSIL;
                     } else if ((CorFlags & required32BitMask) != 0) {
                         Architecture = ManagedArchitecture.X86;

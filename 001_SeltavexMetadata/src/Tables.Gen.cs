@@ -300,16 +300,6 @@ namespace Seltavex.Metadata
 		}
 	}
 
-	public class EventMapRow
-	{
-		public EventMapToken RowToken { get; set; }
-
-		public TypeDefToken Parent { get; set; }
-
-		public EventToken EventListStart { get; set; }
-
-	}
-
 	public readonly struct EventToken : IEquatable<EventToken>
 	{
 		public EventToken(MDSkimmer skimmer, uint value)

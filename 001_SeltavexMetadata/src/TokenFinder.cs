@@ -98,7 +98,7 @@ namespace Seltavex.Metadata
             {
                 if (TypeDefOrRefToken.FastEquals(row.EventType, typeDefOrRef))
                 {
-                    yield return FindMatch.FromTable(TableIndex.EventTbl, row.RowToken.Value, "EventType");
+                    yield return FindMatch.FromTable(TableIndex.Event, row.RowToken.Value, "EventType");
                 }
             }
 
@@ -195,7 +195,7 @@ namespace Seltavex.Metadata
             {
                 if (TypeDefOrRefToken.FastEquals(row.EventType, typeDefOrRef))
                 {
-                    yield return FindMatch.FromTable(TableIndex.EventTbl, row.RowToken.Value, "EventType");
+                    yield return FindMatch.FromTable(TableIndex.Event, row.RowToken.Value, "EventType");
                 }
             }
 
@@ -858,7 +858,7 @@ namespace Seltavex.Metadata
             {
                 if (TypeDefOrRefToken.FastEquals(row.EventType, typeDefOrRef))
                 {
-                    yield return FindMatch.FromTable(TableIndex.EventTbl, row.RowToken.Value, "EventType");
+                    yield return FindMatch.FromTable(TableIndex.Event, row.RowToken.Value, "EventType");
                 }
             }
 
@@ -1279,7 +1279,7 @@ namespace Seltavex.Metadata
             {
                 if (StringToken.FastEquals(row.Name, token))
                 {
-                    yield return FindMatch.FromTable(TableIndex.EventTbl, row.RowToken.Value, "Name");
+                    yield return FindMatch.FromTable(TableIndex.Event, row.RowToken.Value, "Name");
                 }
             }
 
