@@ -735,9 +735,8 @@ namespace Seltavex.Metadata
 
             rvaOffset = section.GetOffset(rva);
 
-            // When no length is given, this uses the section's remaining size minus the file
-            // offset, mixing a size with an offset.
-            return GetStreamAtOffset(rvaOffset, length ?? (section.GetRemainingSize(rva) - rvaOffset));
+            // When no length is given, the stream runs to the end of the section's raw data.
+            return GetStreamAtOffset(rvaOffset, length ?? section.GetRemainingSize(rva));
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Seltavex.Metadata
             }
         }
 
-        public static SigType DecodeSigType(BlobToken token)
+        public static SigType DecodeSigType(this BlobToken token)
         {
             using var blob = new MemoryStream(token.GetBlob());
             try
@@ -186,7 +186,7 @@ namespace Seltavex.Metadata
         /// Only member references may contain a varargs sentinel, so only the MethodRef path
         /// enables it.
         /// </summary>
-        public static MethodSig DecodeMethodDefSig(BlobToken token) => DecodeMethodSig(token.Skimmer, token);
+        public static MethodSig DecodeMethodDefSig(this BlobToken token) => DecodeMethodSig(token.Skimmer, token);
         public static MethodSig DecodeMethodRefSig(BlobToken token) => DecodeMethodSig(token.Skimmer, token, true);
 
         public static void DecodeStandaloneSig(BlobToken token, out List<SigType> localVars, out MethodSig calliSig, out SigType fieldSig)

@@ -35,14 +35,14 @@ namespace Seltavex.Metadata
             switch (type.Kind)
             {
                 case SigTypeKind.Array:
-                case SigTypeKind.SzArray:
+                case SigTypeKind.SZArray:
                     return "System.Array";
                 case SigTypeKind.ByRef:
                     return GetRootTypeNameForDocId(type.GetByRefElement());
                 case SigTypeKind.Class:
                 case SigTypeKind.ValueType:
                     return GetRootTypeNameForDocId(type.GetToken());
-                case SigTypeKind.CustomModification:
+                case SigTypeKind.CustomMod:
                     return GetRootTypeNameForDocId(type.GetCustomModTarget());
                 case SigTypeKind.FunctionPointer:
                     throw new System.NotSupportedException("Function pointer types can't have doc ids.");
@@ -50,8 +50,8 @@ namespace Seltavex.Metadata
                     // A generic instantiation roots at its open definition, so List<int> yields
                     // the name of List`1 with no argument list.
                     return GetRootTypeNameForDocId(type.GetGenericInstInfo().Type);
-                case SigTypeKind.GenericVariableOfMethod:
-                case SigTypeKind.GenericVariableOfType:
+                case SigTypeKind.GenericMethodVar:
+                case SigTypeKind.GenericVar:
                     // Maybe pay a perf cost here to not blow up?
                     // Where would we look them up anyways?
                     throw new System.InvalidOperationException("We shouldn't have gotten here for generic vars");
@@ -201,14 +201,14 @@ namespace Seltavex.Metadata
                     // Every multi-dimensional array is written with a single comma, whatever its
                     // rank.
                     return $"{GetParameterNameForDocId(type.GetArrayElement())}[,]";
-                case SigTypeKind.SzArray:
+                case SigTypeKind.SZArray:
                     return $"{GetParameterNameForDocId(type.GetArrayElement())}[]";
                 case SigTypeKind.ByRef:
                     return $"{GetParameterNameForDocId(type.GetByRefElement())}@";
                 case SigTypeKind.Class:
                 case SigTypeKind.ValueType:
                     return GetParameterNameForDocId(type.GetToken());
-                case SigTypeKind.CustomModification:
+                case SigTypeKind.CustomMod:
                     return GetParameterNameForDocId(type.GetCustomModTarget());
                 case SigTypeKind.FunctionPointer:
                     throw new System.NotSupportedException("Function pointer parameters not supported in doc ids");
@@ -251,11 +251,11 @@ namespace Seltavex.Metadata
                     }
 
                     return id.ToString();
-                case SigTypeKind.GenericVariableOfMethod:
+                case SigTypeKind.GenericMethodVar:
                     // Generic parameters are written by position, not name: "``0" for a method's
                     // first, "`0" for a type's first.
                     return $"``{type.GetGenericVarIndex()}";
-                case SigTypeKind.GenericVariableOfType:
+                case SigTypeKind.GenericVar:
                     return $"`{type.GetGenericVarIndex()}";
                 case SigTypeKind.Pinned:
                     return GetParameterNameForDocId(type.GetPinnedType());
@@ -277,9 +277,9 @@ namespace Seltavex.Metadata
         {
             switch (elementType)
             {
-                case ElementType.BOOLEAN:
+                case ElementType.Boolean:
                     return "System.Boolean";
-                case ElementType.CHAR:
+                case ElementType.Char:
                     return "System.Char";
                 case ElementType.I:
                     return "System.IntPtr";
@@ -291,15 +291,15 @@ namespace Seltavex.Metadata
                     return "System.Int32";
                 case ElementType.I8:
                     return "System.Int64";
-                case ElementType.OBJECT:
+                case ElementType.Object:
                     return "System.Object";
                 case ElementType.R4:
                     return "System.Single";
                 case ElementType.R8:
                     return "System.Double";
-                case ElementType.STRING:
+                case ElementType.String:
                     return "System.String";
-                case ElementType.TYPE:
+                case ElementType.SysType:
                     return "System.Type";
                 case ElementType.U:
                     return "System.UIntPtr";
@@ -311,7 +311,7 @@ namespace Seltavex.Metadata
                     return "System.UInt32";
                 case ElementType.U8:
                     return "System.UInt64";
-                case ElementType.VOID:
+                case ElementType.Void:
                     return "System.Void";
                 case ElementType.TypedByRef:
                     return "System.TypedReference";

@@ -10,7 +10,7 @@ namespace Seltavex.Metadata
     {
         public static bool IsSealed(this TypeDefRow typeDef)
         {
-            return (typeDef.Flags.Flags & TypeAttributes.Sealed) == TypeAttributes.Sealed;
+            return (typeDef.Flags.Flags & TypeFlags.Sealed) == TypeFlags.Sealed;
         }
         /// <summary>
         /// A type is publicly reachable only if it and every enclosing type are visible;
@@ -61,7 +61,7 @@ namespace Seltavex.Metadata
             {
                 case MemberAccess.Private:
                     return false;
-                case MemberAccess.PrivateScope:
+                case MemberAccess.CompilerControlled:
                     return false;
                 case MemberAccess.Assembly:
                     return false;
@@ -69,11 +69,11 @@ namespace Seltavex.Metadata
                     return includeFamilyAsAccessible;
                 // FamilyAndAssembly needs both a derived type and the same assembly, so it is
                 // never reachable from outside.
-                case MemberAccess.FamilyAndAssembly:
+                case MemberAccess.FamANDAssem:
                     return false;
                 // FamilyOrAssembly is reachable from a derived type in another assembly, so it
                 // follows the same rule as Family.
-                case MemberAccess.FamilyOrAssembly:
+                case MemberAccess.FamORAssem:
                     return includeFamilyAsAccessible;
                 case MemberAccess.Public:
                     return true;
@@ -124,7 +124,7 @@ namespace Seltavex.Metadata
             // Only non-forwarder rows go through the nesting walk; a forwarder falls straight
             // through to the assembly check with typeName still null, so its own full name is
             // used.
-            if ((type.Flags.Flags & TypeAttributes.Forwarder) == 0)
+            if ((type.Flags.Flags & TypeFlags.Forwarder) == 0)
             {
                 if (type.Implementation.IsExportedTypeToken)
                 {
@@ -375,14 +375,14 @@ namespace Seltavex.Metadata
             {
                 case SigTypeKind.Primitive:
                 case SigTypeKind.Array:
-                case SigTypeKind.SzArray:
+                case SigTypeKind.SZArray:
                     // Primitives and arrays are attributed to the core library by name rather than
                     // resolved through metadata.
                     return "System.Private.Corelib";
                 case SigTypeKind.ByRef:
                     return sigType.GetByRefElement().GetAssemblyRefNameTracked(visitedTypes);
                 case SigTypeKind.Class:
-                case SigTypeKind.Value:
+                case SigTypeKind.ValueType:
                     TypeDefOrRefToken typeToken = sigType.GetToken();
                     // Class and value types are recorded before recursing so a signature that
                     // leads back to an earlier type throws.
@@ -395,8 +395,8 @@ namespace Seltavex.Metadata
                     throw new NotSupportedException("Function pointer types can't have doc ids.");
                 case SigTypeKind.GenericInst:
                     return sigType.GetGenericInstInfo().Type.GetAssemblyRefNameTracked(visitedTypes);
-                case SigTypeKind.GenericTypeParameter:
-                case SigTypeKind.GenericMethodParameter:
+                case SigTypeKind.GenericVar:
+                case SigTypeKind.GenericMethodVar:
                     // Generic variables carry no type of their own, so there is no defining
                     // assembly to report.
                     throw new InvalidOperationException("We shouldn't have gotten here for generic vars");
@@ -460,7 +460,7 @@ namespace Seltavex.Metadata
         {
             switch (type.Kind)
             {
-                case SigTypeKind.SzArray:
+                case SigTypeKind.SZArray:
                 case SigTypeKind.Array:
                     // Array and SzArray collapse to their element type, so rank and array-ness do
                     // not appear in the comparison string; changing T to T[] compares equal here.
@@ -470,7 +470,7 @@ namespace Seltavex.Metadata
                     // and only the inner type's name is returned.
                     return type.GetByRefElement().GetStringForComparison();
                 case SigTypeKind.Class:
-                case SigTypeKind.Value:
+                case SigTypeKind.ValueType:
                     return type.GetToken().GetStringForComparison();
                 case SigTypeKind.CustomMod:
                     return type.GetCustomModTarget().GetStringForComparison();
@@ -478,9 +478,9 @@ namespace Seltavex.Metadata
                     throw new NotSupportedException("We don't expect to compare function pointer types");
                 case SigTypeKind.GenericInst:
                     return type.GetGenericInstInfo().GetStringForComparison();
-                case SigTypeKind.GenericMethodParameter:
+                case SigTypeKind.GenericMethodVar:
                     throw new InvalidOperationException("We shouldn't have gotten here for generic method vars");
-                case SigTypeKind.GenericTypeParameter:
+                case SigTypeKind.GenericVar:
                     // Type generic parameters become "!" plus their index, e.g. "!0", so a renamed
                     // parameter still compares equal while a reordered one does not.
                     return $"!{type.GetGenericVarIndex()}";
@@ -556,7 +556,7 @@ namespace Seltavex.Metadata
                     return "System.Double";
                 case ElementType.String:
                     return "System.String";
-                case ElementType.Type:
+                case ElementType.SysType:
                     return "System.Type";
                 case ElementType.U:
                     return "System.UIntPtr";

@@ -151,7 +151,7 @@ namespace Seltavex.Metadata
         /// Both maps are built together under one lock, and only MethodDefiningTypes is tested, so
         /// it must be assigned first and FieldDefiningTypes filled in the same pass.
         /// </summary>
-        public static (Dictionary<MethodDefToken, TypeDefToken>, Dictionary<FieldToken, TypeDefToken>) GetDefiningTypes(this MDSkimmer skimmer)
+        public static (Dictionary<MethodDefToken, TypeDefToken> MethodToType, Dictionary<FieldToken, TypeDefToken> FieldToType) GetDefiningTypes(this MDSkimmer skimmer)
         {
             var wrapper = _DefiningTypes.GetOrCreateValue(skimmer);
 
