@@ -152,6 +152,10 @@ namespace Fixture
                 LastError = (FixtureError)boxed;
                 return -1;
             }
+            catch (FixtureError)
+            {
+                return -3;
+            }
             catch (FormatException)
             {
                 return -2;
