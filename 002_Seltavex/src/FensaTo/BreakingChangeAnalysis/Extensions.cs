@@ -73,8 +73,9 @@ namespace FensaTo.BreakingChangeAnalysis
                     // Find the defining type of this method
                     var mdToken = att.Type.ToMethodDefToken();
                     // A type owns the methods from its MethodListStart up to the next type's
-                    // start, so the owner is the type with the largest start not above the token.
-                    var definingType = skimmer.GetTypeDefs(true).Where(t => t.MethodListStart <= mdToken).OrderByDescending(t => t.MethodListStart.Value).First();
+                    // start, so the owner is the last type whose start is not above the token; a
+                    // method-less type before it shares that start.
+                    var definingType = skimmer.GetTypeDefs(true).Last(t => t.MethodListStart <= mdToken);
 
                     if (definingType.TypeName.ToString() != "TargetFrameworkAttribute")
                     {

@@ -198,9 +198,9 @@ namespace Seltavex.Metadata
             switch (type.Kind)
             {
                 case SigTypeKind.Array:
-                    // Every multi-dimensional array is written with a single comma, whatever its
-                    // rank.
-                    return $"{GetParameterNameForDocId(type.GetArrayElement())}[,]";
+                    // A multi-dimensional array is written with rank - 1 commas, e.g. "[,,]" for
+                    // rank 3.
+                    return $"{GetParameterNameForDocId(type.GetArrayElement())}[{new string(',', (int)type.GetArrayRank() - 1)}]";
                 case SigTypeKind.SZArray:
                     return $"{GetParameterNameForDocId(type.GetArrayElement())}[]";
                 case SigTypeKind.ByRef:
@@ -345,20 +345,23 @@ namespace Seltavex.Metadata
 
         public static string GetDocId(this MemberRefRow memberRef)
         {
+            // A field reference takes "F:" and a method reference "M:", as for the row forms.
+            SignatureParser.DecodeMemberRefSig(memberRef.Signature, out _, out var methodSig);
+            var kind = methodSig == null ? "F" : "M";
             if (memberRef.Class.IsTypeDefToken)
             {
-                return $"M:{memberRef.Class.ToTypeDefRow().GetFullName()}.{memberRef.GetMemberNameForDocId()}";
+                return $"{kind}:{memberRef.Class.ToTypeDefRow().GetFullName()}.{memberRef.GetMemberNameForDocId()}";
             }
             else if(memberRef.Class.IsTypeRefToken)
             {
-                return $"M:{memberRef.Class.ToTypeRefRow().GetFullName()}.{memberRef.GetMemberNameForDocId()}";
+                return $"{kind}:{memberRef.Class.ToTypeRefRow().GetFullName()}.{memberRef.GetMemberNameForDocId()}";
 
             }
             else if (memberRef.Class.IsTypeSpecToken)
             {
                 // A member on a constructed generic type is named after its open root type, not
                 // the instantiation.
-                return $"M:{memberRef.Class.ToTypeSpecRow().GetRootTypeNameForDocId()}.{memberRef.GetMemberNameForDocId()}";
+                return $"{kind}:{memberRef.Class.ToTypeSpecRow().GetRootTypeNameForDocId()}.{memberRef.GetMemberNameForDocId()}";
             }
             else
                 throw new System.InvalidOperationException($"Unexpected member ref parent token type {memberRef.Class}");
