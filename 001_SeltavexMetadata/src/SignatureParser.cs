@@ -764,7 +764,7 @@ namespace Seltavex.Metadata
                 case ElementType.I1:
                     return blob.ReadFixedSByte();
                 case ElementType.I2:
-                    return blob.ReadFixedUInt16();
+                    return blob.ReadFixedInt16();
                 case ElementType.I4:
                     return blob.ReadFixedInt32();
                 case ElementType.I8:
