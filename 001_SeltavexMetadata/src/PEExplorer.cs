@@ -95,11 +95,10 @@ namespace Seltavex.Metadata
         {
             if (_HarvestedDebugData?.Value?.EmbeddedPortablePDBStreamOffset is uint offset)
             {
-                // The stream offset is the entry's raw-data offset and the length is SizeOfData
-                // minus 8, so the range runs 8 bytes past the compressed bytes and begins at the
-                // signature rather than at the deflate payload.
+                // The deflate data follows the "MPDB" signature and the 4-byte uncompressed size,
+                // 8 bytes past the entry's raw-data offset, and is SizeOfData minus 8 bytes long.
                 return new DeflateStream(
-                    GetStreamAtOffset(offset, _HarvestedDebugData.Value.EmbeddedPortablePDBCompressedSize),
+                    GetStreamAtOffset(offset + 8, _HarvestedDebugData.Value.EmbeddedPortablePDBCompressedSize),
                     CompressionMode.Decompress
                 );
             }
