@@ -71,8 +71,9 @@ namespace Seltavex.Tests
         public void DecodesFieldPropertyLocalStandaloneMethodSpecAndTypeSpecSignatures()
         {
             using var sk = new MDSkimmer(Fixtures.FixturePath);
-            var fields = sk.GetFields().ToDictionary(f => f.Name.ToString(), f => N(SignatureParser.DecodeFieldSig(f.Signature)));
-            Assert.Equal(("I4[]", "I2", "Func`2<Circle,R8>"), (fields["Primes"], fields["value__"], fields["<>9__1_0"]));
+            var fields = sk.GetFields().DistinctBy(f => f.Name.ToString()).ToDictionary(f => f.Name.ToString(), f => N(SignatureParser.DecodeFieldSig(f.Signature)));
+            var colorValue = sk.GetTypeDefs().Single(t => t.TypeName.ToString() == "Color").EnumerateFields().First().GetRow();
+            Assert.Equal(("I4[]", "I2", "Func`2<Circle,R8>"), (fields["Primes"], N(SignatureParser.DecodeFieldSig(colorValue.Signature)), fields["<>9__1_0"]));
 
             var radius = SignatureParser.DecodePropertySig(sk.GetPropertys().Single(p => p.Name.ToString() == "Radius").Type);
             Assert.Equal((SignatureFlags.HASTHIS, "R8"), (radius.Flags, N(radius.Type)));
@@ -185,7 +186,7 @@ namespace Seltavex.Tests
         {
             using var sk = new MDSkimmer(Fixtures.FixturePath);
             var pretty = new PrettyOutputHelper(sk);
-            var fields = sk.GetFields().ToDictionary(f => f.Name.ToString(), f => pretty.DecodeFieldSig(f.Signature));
+            var fields = sk.GetFields().DistinctBy(f => f.Name.ToString()).ToDictionary(f => f.Name.ToString(), f => pretty.DecodeFieldSig(f.Signature));
             Assert.Equal("FIELD szarray int32[]", fields["Primes"]);
             Assert.Equal("FIELD class System.Func`2<class Fixture.Circle, float64>", fields["<>9__1_0"]);
             Assert.Equal("FIELD valuetype Fixture.Color", fields["Blue"]);
