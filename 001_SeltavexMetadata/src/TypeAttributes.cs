@@ -7,9 +7,9 @@ namespace Seltavex.Metadata
     {
         /// <summary>
         /// Raw 32-bit word. Visibility keeps bits 0-2, Layout bits 3-4, ClassSemantics bit 5,
-        /// StringFormat bits 22-23, and Flags bits 6-21 and 24-31, so every bit is covered once.
+        /// StringFormat bits 16-17, and Flags bits 6-15 and 18-31, so every bit is covered once.
         /// The first three go through ushort, which loses nothing because their bits are all below
-        /// 16. StringFormat and Flags skip that cast because it would drop bits 22 and up.
+        /// 16. StringFormat and Flags skip that cast because it would drop bits 16 and up.
         /// </summary>
         private readonly uint _Value;
 
@@ -37,12 +37,12 @@ namespace Seltavex.Metadata
         /// A value indicating how strings in the type are marshalled.
         /// </summary>
         public TypeStringFormat StringFormat =>
-            (TypeStringFormat)(_Value & 0b0000_0000_1100_0000_0000_0000_0000_0000);
+            (TypeStringFormat)(_Value & 0b0000_0000_0000_0011_0000_0000_0000_0000);
 
         /// <summary>
         /// Flags orthogonal to all of the other attributes.
         /// </summary>
-        public TypeFlags Flags => (TypeFlags)(_Value & 0b1111_1111_0011_1111_1111_1111_1100_0000);
+        public TypeFlags Flags => (TypeFlags)(_Value & 0b1111_1111_1111_1100_1111_1111_1100_0000);
 
         /// <summary>
         /// Explicitly converts between an instance of <see cref="uint"/> and a <see cref="TypeAttributes"/>.
