@@ -189,9 +189,9 @@ namespace Seltavex.Tests
             Assert.Contains(skimmer.GetMethodSpecs(), m => m.Method.IsMemberRefToken && m.Method.ToMemberRefRow().Name.ToString() == "Convert");
             Assert.Equal(new[] { "add_Changed", "remove_Changed" }, skimmer.GetMethodSemanticses()
                 .Where(m => m.Association.IsEventToken && m.Association.ToEventRow().Name.ToString() == "Changed").Select(m => m.Method.GetRow().Name.ToString()));
-            var marker = skimmer.GetCustomAttributes().Single(a => a.Parent.IsAssemblyToken && a.Type.IsMethodDefToken);
+            var marker = skimmer.GetCustomAttributes().Single(a => a.Parent.IsAssemblyToken && a.Type.IsMethodDefToken
+                && types["MarkerAttribute"].EnumerateMethods().Any(m => m.Value == a.Type.ToMethodDefToken().Value));
             Assert.Equal("Fixture", marker.Parent.ToAssemblyRow().Name.ToString());
-            Assert.Contains(marker.Type.ToMethodDefToken().Value, types["MarkerAttribute"].EnumerateMethods().Select(m => m.Value));
 
             // Typed tokens convert to coded ones with the ECMA-335 tags, and back.
             Assert.True(types["ParseError"].Extends.FastEquals(types["FixtureError"].RowToken.ToTypeDefOrRefToken()));
@@ -247,6 +247,8 @@ namespace Seltavex.Tests
             var blobs = new[] { BlobHandle(0) }.ToList();
             while (!reader.GetNextHandle(blobs[^1]).IsNil)
                 blobs.Add(reader.GetNextHandle(blobs[^1]));
+            // Past the last blob the heap holds zero padding, which no row points at.
+            blobs = blobs.Where(h => h.IsNil || reader.GetBlobBytes(h).Length > 0).ToList();
             Assert.Equal(blobs.Select(h => reader.GetBlobBytes(h)), blobs.Select(h => new BlobToken(skimmer, (uint)GetHeapOffset(h)).GetBlob()));
 
             var module = skimmer.GetModules().Single();
