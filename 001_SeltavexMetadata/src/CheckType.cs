@@ -1,8 +1,9 @@
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Specifies a kind of runtime check on an instruction.
+    /// Specifies the runtime checks on an instruction, as a bit mask.
     /// </summary>
+    [System.Flags]
     public enum CheckType : byte
     {
         /// <summary>
@@ -16,6 +17,6 @@ namespace Seltavex.Metadata
         /// <summary>
         /// Requires that the object on the stack be non-null.
         /// </summary>
-        NullCheck = 0x3
+        NullCheck = 0x4
     }
 }

@@ -2283,25 +2283,14 @@ namespace Seltavex.Metadata
         }
 
         /// <summary>
-        /// The operand byte selects which check is skipped. Only 1, 2 and 3 are named, and any
-        /// other value prints as unknown.
+        /// The operand byte is a mask of the checks skipped: 0x1 typecheck, 0x2 rangecheck and
+        /// 0x4 nullcheck. Each set bit is named, e.g. 0x3 prints "typecheck, rangecheck", and a
+        /// value with any other bit prints as its number.
         /// </summary>
         private void no()
         {
             byte arg = _CurrentSession.Reader.ReadByte();
-            string mask = "unknown";
-            switch (arg)
-            {
-                case 1:
-                    mask = "typecheck";
-                    break;
-                case 2:
-                    mask = "rangecheck";
-                    break;
-                case 3:
-                    mask = "nullcheck";
-                    break;
-            };
+            string mask = ((CheckType)arg).ToString().ToLowerInvariant();
             _CurrentSession.WriteCurrentDisAsm("no. " + mask);
         }
 
