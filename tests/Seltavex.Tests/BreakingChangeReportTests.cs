@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection.Metadata;
-using System.Reflection.Metadata.Ecma335;
 using System.Security.Cryptography;
 using FensaTo.BreakingChangeAnalysis;
 using Seltavex.Metadata;
@@ -53,11 +52,10 @@ namespace Seltavex.Tests
             using (var peReader = new System.Reflection.PortableExecutable.PEReader(new MemoryStream(bytes)))
             {
                 var reader = peReader.GetMetadataReader();
-                var table = System.Reflection.Metadata.Ecma335.TableIndex.TypeRef;
                 var row = reader.TypeReferences.Select(h => reader.GetTypeReference(h)).ToList()
                     .FindIndex(t => reader.GetString(t.Name) == "SqlConnection");
                 // ResolutionScope is the first, 2-byte column; tag 2 is AssemblyRef.
-                var offset = peReader.PEHeaders.MetadataStartOffset + reader.GetTableMetadataOffset(table) + row * reader.GetTableRowSize(table);
+                var offset = Fixtures.RowOffset(peReader, System.Reflection.Metadata.Ecma335.TableIndex.TypeRef, row + 1);
                 BitConverter.TryWriteBytes(bytes.AsSpan(offset, 2), (ushort)((reader.AssemblyReferences.Count + 5) << 2 | 2));
             }
 

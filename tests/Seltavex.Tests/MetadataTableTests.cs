@@ -264,8 +264,7 @@ namespace Seltavex.Tests
             // ResolutionScope, a 2-byte coded index here, is the first column of a TypeRef row
             // (ECMA-335 II.22.38). Point HttpContext's past the AssemblyRef table (tag 2).
             var httpContext = reader.TypeReferences.Single(h => reader.GetString(reader.GetTypeReference(h).Name) == "HttpContext");
-            var offset = pe.PEHeaders.MetadataStartOffset + reader.GetTableMetadataOffset(Ecma.TableIndex.TypeRef)
-                + (GetRowNumber(httpContext) - 1) * reader.GetTableRowSize(Ecma.TableIndex.TypeRef);
+            var offset = Fixtures.RowOffset(pe, Ecma.TableIndex.TypeRef, GetRowNumber(httpContext));
             var pastTheTable = (ushort)((reader.GetTableRowCount(Ecma.TableIndex.AssemblyRef) + 2) << 2 | 2);
             var bytes = Fixtures.FixtureBytes();
             Assert.Equal(Token(reader.GetTypeReference(httpContext).ResolutionScope) & 0xFFFFFF, (uint)BitConverter.ToUInt16(bytes, offset) >> 2);

@@ -113,8 +113,7 @@ namespace Seltavex.Tests
             // TypeDef row 0x3FFF.
             var bytes = Fixtures.FixtureBytes();
             var parseError = Row(Type("ParseError"));
-            var table = System.Reflection.Metadata.Ecma335.TableIndex.TypeDef;
-            var offset = _Pe.PEHeaders.MetadataStartOffset + _R.GetTableMetadataOffset(table) + (int)(parseError - 1) * _R.GetTableRowSize(table)
+            var offset = Fixtures.RowOffset(_Pe, System.Reflection.Metadata.Ecma335.TableIndex.TypeDef, (int)parseError)
                 + 4 + 2 * (_R.GetHeapSize(HeapIndex.String) < 0x10000 ? 2 : 4);
             Assert.Equal(Row(Type("FixtureError")) << 2, (uint)BitConverter.ToUInt16(bytes, offset));
             BitConverter.GetBytes((ushort)(0x3FFF << 2)).CopyTo(bytes, offset);
