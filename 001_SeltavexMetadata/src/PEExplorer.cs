@@ -530,7 +530,7 @@ namespace Seltavex.Metadata
                                                         var nameBytes = new byte[nameLength];
                                                         debugPDBData.ReadArray(debugPDBHeaderSize, nameBytes);
                                                         while (nameLength > 0 && nameBytes[nameLength - 1] == 0) nameLength--; // Trim trailing zeros
-                                                        var debugPDBName = Encoding.ASCII.GetString(nameBytes, 0, (int)nameLength);
+                                                        var debugPDBName = Encoding.UTF8.GetString(nameBytes, 0, (int)nameLength);
 
                                                         toReturn.PdbInfo = new PdbInfo(debugPDBName, pdb70.Signature, pdb70.Age);
 

@@ -285,9 +285,8 @@ namespace Seltavex.Metadata
 				case ElementType.SysType:
 					return "native type";
 				case ElementType.Cmod_Opt:
-					return "Cmod_Opt " + DecodeTypeDefOrRefOrSpec(blob);
 				case ElementType.Cmod_Reqd:
-					return "Cmod_Reqd " + DecodeTypeDefOrRefOrSpec(blob);
+					return $"{elementType} {DecodeTypeDefOrRefOrSpec(blob)} {DecodeElementType(GetElementType(blob), blob)}";
 				default:
 					throw new InvalidOperationException($"Unsupported element type {elementType}");
 			}
@@ -397,6 +396,7 @@ namespace Seltavex.Metadata
 				case SignatureKind.STDCALL:
 				case SignatureKind.THISCALL:
 				case SignatureKind.FASTCALL:
+				case SignatureKind.UNMANAGED:
 					ret.Append(kind);
 					break;
 				default:

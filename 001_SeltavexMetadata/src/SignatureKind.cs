@@ -13,6 +13,7 @@ namespace Seltavex.Metadata
         VARARG = 0x5,
         FIELD = 0x6,
         LOCAL_SIG = 0x7,
-        PROPERTY = 0x8
+        PROPERTY = 0x8,
+        UNMANAGED = 0x9
     }
 }

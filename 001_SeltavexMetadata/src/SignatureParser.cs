@@ -285,6 +285,7 @@ namespace Seltavex.Metadata
                 case SignatureKind.STDCALL:
                 case SignatureKind.THISCALL:
                 case SignatureKind.FASTCALL:
+                case SignatureKind.UNMANAGED:
                     // The count excludes the return type and the sentinel, and the return type is
                     // encoded before the parameters.
                     var argumentCount = blob.ReadUnsigned();
@@ -781,6 +782,7 @@ namespace Seltavex.Metadata
                 case ElementType.SysType:
                     return blob.ReadSerString();
                 case ElementType.Object:
+                case ElementType.CustAttBoxed:
                     // A boxed object argument carries its own element-type byte before the value.
                     var realType = (ElementType)blob.ReadFixedByte();
                     return DecodeCAValueElement(realType, blob);

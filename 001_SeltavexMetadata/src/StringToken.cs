@@ -22,7 +22,7 @@ namespace Seltavex.Metadata
 		/// </summary>
 		public void Validate() {
 			if (Skimmer.ValidateTokens && Value >= Skimmer.StringStreamLength) {
-				throw new InvalidTokenException($"String token: {this} is outside of the string stream.");
+				throw new InvalidTokenException($"String token: {Value} is outside of the string stream.");
 			}
 		}
 

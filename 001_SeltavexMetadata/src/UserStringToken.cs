@@ -22,7 +22,7 @@ namespace Seltavex.Metadata
 		/// </summary>
 		public void Validate() {
 			if (Skimmer.ValidateTokens && Value >= Skimmer.USStreamLength) {
-				throw new InvalidTokenException($"User string token: {this} is outside of the user string stream.");
+				throw new InvalidTokenException($"User string token: {Value} is outside of the user string stream.");
 			}
 		}
 

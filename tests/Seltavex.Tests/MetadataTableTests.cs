@@ -280,5 +280,23 @@ namespace Seltavex.Tests
             skimmer.ValidateTokens = false;
             Assert.Equal(pastTheTable, skimmer.GetTypeRefs().Single(t => t.TypeName.ToString() == "HttpContext").ResolutionScope.RawValue);
         }
+
+        [Fact]
+        public void ValidatesStringOffsetsPastTheirHeap()
+        {
+            var (pe, reader) = Open(Fixtures.FixtureBytes());
+            using var _ = pe;
+            // Name, a 2-byte #Strings offset here, follows the 2-byte Flags of a Field row
+            // (ECMA-335 II.22.15). Point Field 1's past the heap.
+            var offset = Fixtures.RowOffset(pe, Ecma.TableIndex.Field, 1) + 2;
+            var bytes = Fixtures.FixtureBytes();
+            Assert.Equal(GetHeapOffset(reader.GetFieldDefinition(FieldDefinitionHandle(1)).Name), BitConverter.ToUInt16(bytes, offset));
+            BitConverter.GetBytes(ushort.MaxValue).CopyTo(bytes, offset);
+
+            using var skimmer = new MDSkimmer(new MemoryStream(bytes));
+            Assert.Throws<InvalidTokenException>(() => skimmer.GetFields().ToList());
+            Assert.Equal(reader.FieldDefinitions.Count - 1, skimmer.GetFields(skipInvalid: true).Count());
+            Assert.Throws<InvalidTokenException>(() => new UserStringToken(skimmer, ushort.MaxValue).Validate());
+        }
     }
 }

@@ -165,5 +165,15 @@ namespace Seltavex.Tests
             using var native = new PEExplorer(NativePath);
             Assert.Null(native.GetEmbeddedPortablePdbStream());
         }
+
+        [Fact]
+        public void ReadsTheCodeViewPathAsUtf8()
+        {
+            // "re" of the fixture's "Fixture.pdb" made "ö", two bytes in UTF-8.
+            var bytes = Fixtures.FixtureBytes();
+            "ö"u8.CopyTo(bytes.AsSpan(bytes.AsSpan().IndexOf("Fixture.pdb\0"u8) + 5));
+            using var pe = new PEExplorer(new MemoryStream(bytes));
+            Assert.Equal("Fixtuö.pdb", pe.PdbInfo.Path);
+        }
     }
 }

@@ -138,6 +138,27 @@ namespace Seltavex.Tests
             Assert.Throws<InvalidSigException>(() => SignatureParser.DecodeLocalVarSig(methodBlob));
             Assert.Throws<InvalidSigException>(() => SignatureParser.DecodeMethodSpecInstantiation(sk.GetTypeSpecs().First().Signature));
         }
+
+        [Fact]
+        public void DecodesAnObjectTypedNamedArgument()
+        {
+            // CoreLib's [ConstantExpected(Max = (byte)15)]: an object property is tagged 0x51, then
+            // by its value's own type.
+            using var sk = new MDSkimmer(typeof(object).Assembly.Location);
+            var pretty = new PrettyOutputHelper(sk);
+            var constantExpected = sk.GetCustomAttributes().Where(c => pretty.GetNameFor(c.Type) == "System.Diagnostics.CodeAnalysis.ConstantExpectedAttribute..ctor");
+            Assert.Contains((true, "Max", (object)(byte)15), constantExpected.SelectMany(c => SignatureParser.DecodeCustomAttributeValue(c).NamedArgs).Select(a => (a.IsProperty, a.Name, a.Value)));
+        }
+
+        [Fact]
+        public void DecodesUnmanagedFunctionPointers()
+        {
+            // CoreLib's delegate* unmanaged<...> fields: calling convention 9.
+            using var sk = new MDSkimmer(typeof(object).Assembly.Location);
+            var pretty = new PrettyOutputHelper(sk);
+            var pointers = sk.GetFields().Select(f => (Sig: SignatureParser.DecodeFieldSig(f.Signature), Text: pretty.DecodeFieldSig(f.Signature))).Where(f => f.Sig.Kind == SigTypeKind.FunctionPointer);
+            Assert.Contains(pointers, f => f.Sig.GetFunctionPointerSig().Kind == SignatureKind.UNMANAGED && f.Text.StartsWith("FIELD fnptr: UNMANAGED"));
+        }
     }
 
     public class PrettyOutputHelperTests
@@ -194,6 +215,15 @@ namespace Seltavex.Tests
             Assert.Contains("szarray int32[] pinned", pretty.GetLocalVarSigInfo(SignatureTests.LocalsOf(sk, "First")));
             Assert.StartsWith("LOCAL_SIG: {class System.Collections.Generic.List`1<class Fixture.FixtureError>, ", pretty.GetLocalVarSigInfo(SignatureTests.LocalsOf(sk, "Guarded")));
             Assert.Equal("NONE", pretty.GetLocalVarSigInfo(default));
+        }
+
+        [Fact]
+        public void PrintsTheTypeThatAModifierAppliesTo()
+        {
+            // C# writes "where T : unmanaged" as modreq(UnmanagedType) System.ValueType.
+            using var sk = new MDSkimmer(typeof(object).Assembly.Location);
+            var pretty = new PrettyOutputHelper(sk);
+            Assert.Contains(sk.GetTypeDefs().Select(t => pretty.GetNameFor(t.RowToken, asDecl: true)), n => n.Contains(" : Cmod_Reqd System.Runtime.InteropServices.UnmanagedType class System.ValueType"));
         }
     }
 }
