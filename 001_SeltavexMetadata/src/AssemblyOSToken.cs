@@ -82,9 +82,9 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // The check allows Value up to the row count plus one, so with 4 rows a Value of 5
-            // still passes and only 6 or more throws. Value 0 is never rejected here.
-            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyOS) + 1)
+            // The check allows Value up to the row count, so with 4 rows a Value of 5 or more
+            // throws. Value 0 is never rejected here.
+            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyOS))
             {
                 throw new InvalidTokenException($"AssemblyOSToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyOS)}.");
             }

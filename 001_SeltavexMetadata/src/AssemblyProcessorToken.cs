@@ -59,9 +59,8 @@ namespace Seltavex.Metadata
 		[Conditional("DEBUG")]
 		public void Validate()
 		{
-			// Value may equal rowcount + 1 so that an end-exclusive bound one past the last row
-			// still passes; larger values throw.
-			if (this.Skimmer.ValidateTokens && this.Value > this.Skimmer.GetRowCount(TableIndex.AssemblyProcessor) + 1)
+			// Value may equal rowcount; larger values throw.
+			if (this.Skimmer.ValidateTokens && this.Value > this.Skimmer.GetRowCount(TableIndex.AssemblyProcessor))
 			{
 				throw new InvalidTokenException($"AssemblyProcessorToken {this} is outside the rowcount {this.Skimmer.GetRowCount(TableIndex.AssemblyProcessor)}.");
 			}

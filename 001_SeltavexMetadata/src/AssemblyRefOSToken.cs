@@ -80,9 +80,9 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // Values up to the row count plus one pass, so one past the last row is accepted; 0 is
-            // never rejected.
-            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRefOS) + 1)
+            // Values up to the row count pass, so one past the last row throws; 0 is never
+            // rejected.
+            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRefOS))
             {
                 throw new InvalidTokenException($"AssemblyRefOSToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRefOS)}.");
             }

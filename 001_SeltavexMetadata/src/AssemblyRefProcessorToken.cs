@@ -79,8 +79,8 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // Accepts Value up to the row count plus one; with 0 rows, Values 0 and 1 both pass.
-            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRefProcessor) + 1)
+            // Accepts Value up to the row count; with 0 rows, only Value 0 passes.
+            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRefProcessor))
             {
                 throw new InvalidTokenException($"AssemblyRefProcessorToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRefProcessor)}.");
             }

@@ -125,9 +125,9 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // Values up to the row count plus one pass, so one past the last row is still
-            // accepted; Value 0 is never rejected.
-            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef) + 1)
+            // Values up to the row count pass, so one past the last row throws; Value 0 is never
+            // rejected.
+            if(Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef))
             {
                 throw new InvalidTokenException($"AssemblyRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRef)}.");
             }

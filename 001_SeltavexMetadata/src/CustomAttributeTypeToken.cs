@@ -46,11 +46,10 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
 
-            // The limit is the row count plus one, so one index beyond the last row is still let
-            // through.
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            // The limit is the row count, so one index beyond the last row throws.
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"CustomAttributeTypeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
-            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef) + 1)
+            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef))
                 throw new InvalidTokenException($"CustomAttributeTypeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MemberRef)}.");
         }
 

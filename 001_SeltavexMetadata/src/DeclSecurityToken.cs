@@ -97,8 +97,8 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // The check runs only when the skimmer has ValidateTokens set. It allows values up to
-            // rowcount + 1, so a one-past-the-end token passes.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.DeclSecurity) + 1)
+            // rowcount, so a one-past-the-end token throws.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.DeclSecurity))
             {
                 throw new InvalidTokenException($"DeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.DeclSecurity)}.");
             }

@@ -79,9 +79,9 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // The check runs only when ValidateTokens is set. Values up to rowcount + 1 are
+            // The check runs only when ValidateTokens is set. Values up to rowcount are
             // accepted.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.FieldLayout) + 1)
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.FieldLayout))
             {
                 throw new InvalidTokenException($"FieldLayoutToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.FieldLayout)}.");
             }

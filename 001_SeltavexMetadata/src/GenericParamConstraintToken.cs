@@ -84,9 +84,9 @@ namespace Seltavex.Metadata
         {
             if (!Skimmer.ValidateTokens)
                 return;
-            // The bound is row count + 1, so one-past-the-end passes. Nothing is checked unless
+            // The bound is row count, so one-past-the-end throws. Nothing is checked unless
             // the skimmer enables token validation.
-            if (this.Value > Skimmer.GetRowCount(TableIndex.GenericParamConstraint) + 1)
+            if (this.Value > Skimmer.GetRowCount(TableIndex.GenericParamConstraint))
                 throw new InvalidTokenException($"GenericParamConstraintToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.GenericParamConstraint)}.");
         }
 

@@ -73,14 +73,14 @@ namespace Seltavex.Metadata
 
         #region Validation/String encoding
         /// <summary>
-        /// Allows a Value up to row count + 1, one past the last row. This lets an exclusive range
-        /// end validate. The check does nothing when the skimmer has validation turned off.
+        /// Allows a Value up to row count, the last row. The check does nothing when the skimmer
+        /// has validation turned off.
         /// </summary>
         public void Validate()
         {
             if (!Skimmer.ValidateTokens)
                 return;
-            if (this.Value > Skimmer.GetRowCount(TableIndex.GenericParam) + 1)
+            if (this.Value > Skimmer.GetRowCount(TableIndex.GenericParam))
                 throw new InvalidTokenException($"GenericParamToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.GenericParam)}.");
         }
 

@@ -48,13 +48,13 @@ namespace Seltavex.Metadata
         {
             if (!Skimmer.ValidateTokens)
                 return;
-            // Only the table named by the tag is checked, against its own count + 1. A tag-3 token
+            // Only the table named by the tag is checked, against its own count. A tag-3 token
             // passes Validate unchanged.
-            if (this.IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field) + 1)
+            if (this.IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field))
                 throw new InvalidTokenException($"HasConstantToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Field)}.");
-            if (this.IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param) + 1)
+            if (this.IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param))
                 throw new InvalidTokenException($"HasConstantToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Param)}.");
-            if (this.IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property) + 1)
+            if (this.IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property))
                 throw new InvalidTokenException($"HasConstantToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Property)}.");
         }
 

@@ -59,51 +59,51 @@ namespace Seltavex.Metadata
             // checked. The row counts are then never read.
             if (!Skimmer.ValidateTokens) return;
             // Each tag is tested against its own table. A row number may go up to the row count
-            // plus one before this throws, so with 10 MethodDef rows, 11 passes and 12 throws. Row
-            // number 0 is never rejected here.
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            // before this throws, so with 10 MethodDef rows, 10 passes and 11 throws. Row number 0
+            // is never rejected here.
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
-            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field) + 1)
+            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Field)}.");
-            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef) + 1)
+            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeRef)}.");
-            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef) + 1)
+            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
-            if (IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param) + 1)
+            if (IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Param)}.");
-            if (IsInterfaceImplToken && Value > Skimmer.GetRowCount(TableIndex.InterfaceImpl) + 1)
+            if (IsInterfaceImplToken && Value > Skimmer.GetRowCount(TableIndex.InterfaceImpl))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.InterfaceImpl)}.");
-            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef) + 1)
+            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MemberRef)}.");
-            if (IsModuleToken && Value > Skimmer.GetRowCount(TableIndex.Module) + 1)
+            if (IsModuleToken && Value > Skimmer.GetRowCount(TableIndex.Module))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Module)}.");
-            if (IsDeclSecurityToken && Value > Skimmer.GetRowCount(TableIndex.DeclSecurity) + 1)
+            if (IsDeclSecurityToken && Value > Skimmer.GetRowCount(TableIndex.DeclSecurity))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.DeclSecurity)}.");
-            if (IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property) + 1)
+            if (IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Property)}.");
-            if (IsEventToken && Value > Skimmer.GetRowCount(TableIndex.Event) + 1)
+            if (IsEventToken && Value > Skimmer.GetRowCount(TableIndex.Event))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Event)}.");
-            if (IsStandAloneSigToken && Value > Skimmer.GetRowCount(TableIndex.StandAloneSig) + 1)
+            if (IsStandAloneSigToken && Value > Skimmer.GetRowCount(TableIndex.StandAloneSig))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.StandAloneSig)}.");
-            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef) + 1)
+            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ModuleRef)}.");
-            if (IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec) + 1)
+            if (IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeSpec)}.");
-            if (IsAssemblyToken && Value > Skimmer.GetRowCount(TableIndex.Assembly) + 1)
+            if (IsAssemblyToken && Value > Skimmer.GetRowCount(TableIndex.Assembly))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Assembly)}.");
-            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef) + 1)
+            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRef)}.");
-            if (IsFileToken && Value > Skimmer.GetRowCount(TableIndex.File) + 1)
+            if (IsFileToken && Value > Skimmer.GetRowCount(TableIndex.File))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.File)}.");
-            if (IsExportedTypeToken && Value > Skimmer.GetRowCount(TableIndex.ExportedType) + 1)
+            if (IsExportedTypeToken && Value > Skimmer.GetRowCount(TableIndex.ExportedType))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ExportedType)}.");
-            if (IsManifestResourceToken && Value > Skimmer.GetRowCount(TableIndex.ManifestResource) + 1)
+            if (IsManifestResourceToken && Value > Skimmer.GetRowCount(TableIndex.ManifestResource))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ManifestResource)}.");
-            if (IsGenericParamToken && Value > Skimmer.GetRowCount(TableIndex.GenericParam) + 1)
+            if (IsGenericParamToken && Value > Skimmer.GetRowCount(TableIndex.GenericParam))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.GenericParam)}.");
-            if (IsGenericParamConstraintToken && Value > Skimmer.GetRowCount(TableIndex.GenericParamConstraint) + 1)
+            if (IsGenericParamConstraintToken && Value > Skimmer.GetRowCount(TableIndex.GenericParamConstraint))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.GenericParamConstraint)}.");
-            if (IsMethodSpecToken && Value > Skimmer.GetRowCount(TableIndex.MethodSpec) + 1)
+            if (IsMethodSpecToken && Value > Skimmer.GetRowCount(TableIndex.MethodSpec))
                 throw new InvalidTokenException($"HasCustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodSpec)}.");
         }
 

@@ -63,17 +63,17 @@ namespace Seltavex.Metadata
             // bound is checked.
             if (!Skimmer.ValidateTokens)
                 return;
-            // The bound is the row count plus one, so a row number one past the last row passes.
-            // With 10 TypeDef rows, Value 11 passes and 12 throws. Value 0 is never rejected.
-            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef) + 1)
+            // The bound is the row count, so a row number one past the last row throws. With 10
+            // TypeDef rows, Value 10 passes and 11 throws. Value 0 is never rejected.
+            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
                 throw new InvalidTokenException($"HasDeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
             // The low two bits hold the tag and the rest the row number. For example, raw 0x0D has
             // tag 1 (MethodDef) and row 3.
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"HasDeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
             // Tag 3 matches none of these checks, so Validate returns without throwing for it;
             // only ToString rejects it.
-            if (IsAssemblyToken && Value > Skimmer.GetRowCount(TableIndex.Assembly) + 1)
+            if (IsAssemblyToken && Value > Skimmer.GetRowCount(TableIndex.Assembly))
                 throw new InvalidTokenException($"HasDeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Assembly)}.");
         }
 

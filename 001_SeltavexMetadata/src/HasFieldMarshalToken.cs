@@ -53,12 +53,12 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             if (!Skimmer.ValidateTokens) return;
-            // A row number may go up to the row count plus one before this throws. With 4 Field
-            // rows, 5 passes and 6 throws. Row number 0 is never rejected here.
-            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field) + 1)
+            // A row number may go up to the row count before this throws. With 4 Field rows, 4
+            // passes and 5 throws. Row number 0 is never rejected here.
+            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field))
                 throw new InvalidTokenException($"HasFieldMarshalToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Field)}.");
             // The same bound applies to Param, using the Param table's own row count.
-            if (IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param) + 1)
+            if (IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param))
                 throw new InvalidTokenException($"HasFieldMarshalToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Param)}.");
         }
 

@@ -61,12 +61,12 @@ namespace Seltavex.Metadata
             // Returns when the skimmer has token checking turned off.
             if (!Skimmer.ValidateTokens)
                 return;
-            // The low bit is the tag. Raw 7 is tag 1 (Property), row 3. The bound is the row count
-            // plus one, and row 0 passes.
-            if (IsEventToken && Value > Skimmer.GetRowCount(TableIndex.Event) + 1)
+            // The low bit is the tag. Raw 7 is tag 1 (Property), row 3. The bound is the row count,
+            // and row 0 passes.
+            if (IsEventToken && Value > Skimmer.GetRowCount(TableIndex.Event))
                 throw new InvalidTokenException($"HasSemanticsToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Event)}.");
-            // With 6 Property rows, Value 7 passes and Value 8 throws.
-            if (IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property) + 1)
+            // With 6 Property rows, Value 6 passes and Value 7 throws.
+            if (IsPropertyToken && Value > Skimmer.GetRowCount(TableIndex.Property))
                 throw new InvalidTokenException($"HasSemanticsToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Property)}.");
         }
 

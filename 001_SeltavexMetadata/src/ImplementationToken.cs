@@ -51,13 +51,12 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
 
-            // The row may be as large as the row count plus one, so one past the last row is still
-            // accepted.
-            if (IsFileToken && Value > Skimmer.GetRowCount(TableIndex.File) + 1)
+            // The row may be as large as the row count, so one past the last row throws.
+            if (IsFileToken && Value > Skimmer.GetRowCount(TableIndex.File))
                 throw new InvalidTokenException($"ImplementationToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.File)}.");
-            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef) + 1)
+            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef))
                 throw new InvalidTokenException($"ImplementationToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRef)}.");
-            if (IsExportedTypeToken && Value > Skimmer.GetRowCount(TableIndex.ExportedType) + 1)
+            if (IsExportedTypeToken && Value > Skimmer.GetRowCount(TableIndex.ExportedType))
                 throw new InvalidTokenException($"ImplementationToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ExportedType)}.");
         }
 

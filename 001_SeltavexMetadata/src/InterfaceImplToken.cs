@@ -66,9 +66,9 @@ namespace Seltavex.Metadata
         /// </summary>
         public void Validate()
         {
-            // Up to the row count plus one is accepted. There is no check when the skimmer's
+            // Up to the row count is accepted. There is no check when the skimmer's
             // validation is off.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.InterfaceImpl) + 1)
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.InterfaceImpl))
             {
                 throw new InvalidTokenException($"{nameof(InterfaceImplToken)} {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.InterfaceImpl)}.");
             }

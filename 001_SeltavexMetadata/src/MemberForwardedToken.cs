@@ -62,11 +62,11 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
             // Here tag 0 means Field and tag 1 means MethodDef; in MethodDefOrRefToken tag 0 means
-            // MethodDef. Raw 10 is Field row 5. The bound allows the row count plus one.
-            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field) + 1)
+            // MethodDef. Raw 10 is Field row 5. The bound allows the row count.
+            if (IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field))
                 throw new InvalidTokenException($"MemberForwardedToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Field)}.");
-            // With 2 MethodDef rows, Value 3 passes and Value 4 throws.
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            // With 2 MethodDef rows, Value 2 passes and Value 3 throws.
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"MemberForwardedToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
         }
 

@@ -63,21 +63,23 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
             // The tag here takes three bits. Raw 0x1B is tag 3 (MethodDef), row 3. The bound
-            // allows the row count plus one, and row 0 is not rejected.
-            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef) + 1)
+            // allows the row count, and row 0 is not rejected.
+            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
                 throw new InvalidTokenException($"MemberRefParentToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
             // The two comparison operators order tokens by tag first, so every TypeDef token sorts
             // before a TypeRef token whatever the row numbers are.
-            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef) + 1)
+            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef))
                 throw new InvalidTokenException($"MemberRefParentToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeRef)}.");
-            // Only tags 0 to 4 are checked. Tags 5 to 7 fall through every test and pass Validate
-            // unchecked.
-            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef) + 1)
+            // Only tags 0 to 4 name a table. Tags 5 to 7 throw, with the tag in the message, since
+            // ToString throws for them.
+            if (TagValue > 4)
+                throw new InvalidTokenException($"MemberRefParentToken tag {TagValue} names no table.");
+            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef))
                 throw new InvalidTokenException($"MemberRefParentToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ModuleRef)}.");
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"MemberRefParentToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
-            // With 4 TypeSpec rows, Value 5 passes and Value 6 throws.
-            if (IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec) + 1)
+            // With 4 TypeSpec rows, Value 4 passes and Value 5 throws.
+            if (IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec))
                 throw new InvalidTokenException($"MemberRefParentToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeSpec)}.");
         }
 
@@ -98,8 +100,7 @@ namespace Seltavex.Metadata
                 tableKind = "MethodDef";
             if (IsTypeSpecToken)
                 tableKind = "TypeSpec";
-            // Validate puts this token into its message, so a tag of 5 to 7 would throw
-            // InvalidOperationException here rather than InvalidTokenException.
+            // Validate rejects a tag of 5 to 7 before it puts this token into a message.
             if (tableKind == null)
                 throw new InvalidOperationException($"Invalid table kind. Tag: {TagValue}");
 

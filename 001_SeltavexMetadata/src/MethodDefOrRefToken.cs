@@ -62,11 +62,11 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
             // Bit 0 picks the table and the remaining bits give the row. Raw 9 is tag 1
-            // (MemberRef), row 4. A row equal to the row count plus one still passes.
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            // (MemberRef), row 4. A row equal to the row count plus one throws.
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"MethodDefOrRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
-            // With 4 MemberRef rows, Value 5 passes and Value 6 throws.
-            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef) + 1)
+            // With 4 MemberRef rows, Value 4 passes and Value 5 throws.
+            if (IsMemberRefToken && Value > Skimmer.GetRowCount(TableIndex.MemberRef))
                 throw new InvalidTokenException($"MethodDefOrRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MemberRef)}.");
         }
 

@@ -92,9 +92,9 @@ namespace Seltavex.Metadata
         /// <exception cref="InvalidTokenException">This token is not valid for its table.</exception>
         public void Validate()
         {
-            // Only runs when the skimmer asks for validation. A value equal to the row count plus
-            // one is accepted as an end marker, and zero is not caught.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MethodImpl) + 1)
+            // Only runs when the skimmer asks for validation. A value above the row count
+            // throws, and zero is not caught.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MethodImpl))
                 throw new InvalidTokenException($"MethodImplToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodImpl)}.");
         }
 

@@ -96,9 +96,8 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // The check is skipped entirely when the skimmer has validation turned off. The bound
-            // allows Value to be one past the row count, so an end-exclusive marker passes. Zero
-            // is not rejected.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MethodSemantics) + 1)
+            // allows Value up to the row count, so one past it throws. Zero is not rejected.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MethodSemantics))
                 throw new InvalidTokenException($"MethodSemanticsToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodSemantics)}.");
         }
 

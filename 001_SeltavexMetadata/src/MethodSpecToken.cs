@@ -83,9 +83,9 @@ namespace Seltavex.Metadata
         {
             if (!Skimmer.ValidateTokens)
                 return;
-            // A Value of row count + 1 is still accepted, as an exclusive end. The whole check is
-            // skipped when ValidateTokens is false.
-            if (this.Value > Skimmer.GetRowCount(TableIndex.MethodSpec) + 1)
+            // A Value of row count + 1 throws. The whole check is skipped when ValidateTokens is
+            // false.
+            if (this.Value > Skimmer.GetRowCount(TableIndex.MethodSpec))
                 throw new InvalidTokenException($"MethodSpecToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodSpec)}.");
         }
 

@@ -133,8 +133,8 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // This check is optional and follows the skimmer's setting. It accepts values up to
-            // the row count plus one and does not reject zero.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ModuleRef) + 1)
+            // the row count and does not reject zero.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ModuleRef))
                 throw new InvalidTokenException($"ModuleRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ModuleRef)}.");
         }
 

@@ -135,9 +135,9 @@ namespace Seltavex.Metadata
         {
             if (Skimmer.ValidateTokens)
             {
-                // Values from 0 through row count + 1 pass, and only larger ones throw. With
+                // Values from 0 through row count pass, and only larger ones throw. With
                 // ValidateTokens off, nothing is checked.
-                if ((Value) > (Skimmer.GetRowCount(TableIndex.Module) + 1))
+                if ((Value) > (Skimmer.GetRowCount(TableIndex.Module)))
                 {
                     throw new InvalidTokenException($"ModuleToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Module)}.");
                 }

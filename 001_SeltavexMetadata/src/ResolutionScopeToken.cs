@@ -47,14 +47,14 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
 
-            // Accepts rows up to the row count plus one, and row 0 is never rejected here.
-            if (IsModuleToken && Value > Skimmer.GetRowCount(TableIndex.Module) + 1)
+            // Accepts rows up to the row count, and row 0 is never rejected here.
+            if (IsModuleToken && Value > Skimmer.GetRowCount(TableIndex.Module))
                 throw new InvalidTokenException($"ResolutionScopeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Module)}.");
-            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef) + 1)
+            if (IsModuleRefToken && Value > Skimmer.GetRowCount(TableIndex.ModuleRef))
                 throw new InvalidTokenException($"ResolutionScopeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ModuleRef)}.");
-            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef) + 1)
+            if (IsAssemblyRefToken && Value > Skimmer.GetRowCount(TableIndex.AssemblyRef))
                 throw new InvalidTokenException($"ResolutionScopeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.AssemblyRef)}.");
-            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef) + 1)
+            if (IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef))
                 throw new InvalidTokenException($"ResolutionScopeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeRef)}.");
         }
 

@@ -55,7 +55,7 @@ namespace Seltavex.Metadata
 		
 		public void Validate()
 		{
-			if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.PropertyMap) + 1)
+			if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.PropertyMap))
 				throw new InvalidTokenException($"PropertyMapToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.PropertyMap)}.");
 		}
 		
@@ -261,7 +261,7 @@ namespace Seltavex.Metadata
 		
 		public void Validate()
 		{
-			if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.EventMap) + 1)
+			if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.EventMap))
 				throw new InvalidTokenException($"EventMapToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.EventMap)}.");
 		}
 		

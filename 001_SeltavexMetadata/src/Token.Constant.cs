@@ -85,8 +85,8 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // This is skipped entirely unless the skimmer has ValidateTokens set. When it runs,
-            // Value 0 and values up to row count + 1 pass, so with 4 rows, 5 passes and 6 throws.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.Constant) + 1)
+            // Value 0 and values up to row count pass, so with 4 rows, 4 passes and 5 throws.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.Constant))
                 throw new InvalidTokenException($"ConstantToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Constant)}.");
         }
 

@@ -86,9 +86,9 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // This is skipped unless ValidateTokens is set. When it runs, Value 0 and values up to
-            // row count + 1 pass, so with 3 rows, 4 passes and 5 throws. The message reads the row
+            // row count pass, so with 3 rows, 3 passes and 4 throws. The message reads the row
             // count again.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.CustomAttribute) + 1)
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.CustomAttribute))
                 throw new InvalidTokenException($"CustomAttributeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.CustomAttribute)}.");
         }
 

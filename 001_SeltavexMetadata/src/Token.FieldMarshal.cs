@@ -85,8 +85,8 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // This is skipped unless ValidateTokens is set. When it runs, Value 0 and values up to
-            // row count + 1 pass, so with 2 rows, 3 passes and 4 throws.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.FieldMarshal) + 1)
+            // row count pass, so with 2 rows, 2 passes and 3 throws.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.FieldMarshal))
                 throw new InvalidTokenException($"FieldMarshalToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.FieldMarshal)}.");
         }
 

@@ -114,9 +114,9 @@ namespace Seltavex.Metadata
         public void Validate()
         {
             // When ValidateTokens is off this never throws. When it is on, Value 0 and any Value
-            // up to row count + 1 pass, so with 10 rows, 11 passes and 12 throws. The message
+            // up to row count pass, so with 10 rows, 10 passes and 11 throws. The message
             // reads the row count a second time.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MemberRef) + 1)
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.MemberRef))
                 throw new InvalidTokenException($"MemberRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MemberRef)}.");
         }
 

@@ -50,13 +50,13 @@ namespace Seltavex.Metadata
         {
             if (!Skimmer.ValidateTokens)
                 return;
-            // Each table is checked against its own row count, allowing up to count + 1. Only the
+            // Each table is checked against its own row count, allowing up to count. Only the
             // branch matching the tag runs.
-            if (this.IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef) + 1)
+            if (this.IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
                 throw new InvalidTokenException($"TypeDefOrRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
-            if (this.IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef) + 1)
+            if (this.IsTypeRefToken && Value > Skimmer.GetRowCount(TableIndex.TypeRef))
                 throw new InvalidTokenException($"TypeDefOrRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeRef)}.");
-            if (this.IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec) + 1)
+            if (this.IsTypeSpecToken && Value > Skimmer.GetRowCount(TableIndex.TypeSpec))
                 throw new InvalidTokenException($"TypeDefOrRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeSpec)}.");
         }
 

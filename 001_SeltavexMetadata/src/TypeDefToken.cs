@@ -180,9 +180,9 @@ namespace Seltavex.Metadata
         {
             if (Skimmer.ValidateTokens)
             {
-                // Values from 0 through row count + 1 pass, and only larger ones throw. With
+                // Values from 0 through row count pass, and only larger ones throw. With
                 // ValidateTokens off, nothing is checked.
-                if ((Value) > (Skimmer.GetRowCount(TableIndex.TypeDef) + 1))
+                if ((Value) > (Skimmer.GetRowCount(TableIndex.TypeDef)))
                 {
                     throw new InvalidTokenException($"TypeDefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
                 }

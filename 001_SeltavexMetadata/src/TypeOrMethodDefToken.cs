@@ -37,17 +37,17 @@ namespace Seltavex.Metadata
         public override bool Equals(object other) => other is TypeOrMethodDefToken o && this.FastEquals(o);
 
         /// <summary>
-        /// Does nothing when validation is off. The limit is the row count plus one, so one past
-        /// the end is still accepted.
+        /// Does nothing when validation is off. The limit is the row count, so one past the end
+        /// throws.
         /// </summary>
         public void Validate()
         {
             if (!Skimmer.ValidateTokens)
                 return;
 
-            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef) + 1)
+            if (IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
                 throw new InvalidTokenException($"TypeOrMethodDefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeDef)}.");
-            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef) + 1)
+            if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"TypeOrMethodDefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
         }
 

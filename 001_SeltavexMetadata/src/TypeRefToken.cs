@@ -165,9 +165,9 @@ namespace Seltavex.Metadata
         {
             if (Skimmer.ValidateTokens)
             {
-                // Values from 0 through row count + 1 pass, and only larger ones throw. With
+                // Values from 0 through row count pass, and only larger ones throw. With
                 // ValidateTokens off, nothing is checked.
-                if ((Value) > (Skimmer.GetRowCount(TableIndex.TypeRef) + 1))
+                if ((Value) > (Skimmer.GetRowCount(TableIndex.TypeRef)))
                 {
                     throw new InvalidTokenException($"TypeRefToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeRef)}.");
                 }

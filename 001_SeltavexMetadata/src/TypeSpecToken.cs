@@ -129,9 +129,9 @@ namespace Seltavex.Metadata
         /// <exception cref="InvalidTokenException">This token is not valid for its table.</exception>
         public void Validate()
         {
-            // The check is skipped unless the skimmer enables validation. The row count plus one
-            // is allowed, and zero passes.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.TypeSpec) + 1)
+            // The check is skipped unless the skimmer enables validation. The row count is the
+            // bound, and zero passes.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.TypeSpec))
                 throw new InvalidTokenException($"TypeSpecToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.TypeSpec)}.");
         }
 

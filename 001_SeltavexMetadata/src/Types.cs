@@ -67,9 +67,8 @@ namespace Seltavex.Metadata {
 
         public void Validate() {
             // Checks only when the reader asks for token validation. A value of row count + 1
-            // passes, so one past the last row is accepted, which range ends may rely on; zero is
-            // never rejected here.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.File) + 1) {
+            // throws; zero is never rejected here.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.File)) {
                 throw new InvalidTokenException($"FileToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.File)}.");
             }
         }
@@ -199,9 +198,9 @@ namespace Seltavex.Metadata {
         }
 
         public void Validate() {
-            // Same bound as the other tokens: up to row count + 1 passes, and only when validation
+            // Same bound as the other tokens: up to row count passes, and only when validation
             // is enabled.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ExportedType) + 1) {
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ExportedType)) {
                 throw new InvalidTokenException($"ExportedTypeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ExportedType)}.");
             }
         }
@@ -304,8 +303,8 @@ namespace Seltavex.Metadata {
         }
 
         public void Validate() {
-            // Accepts up to row count + 1, and only when the reader enables validation.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ManifestResource) + 1) {
+            // Accepts up to row count, and only when the reader enables validation.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.ManifestResource)) {
                 throw new InvalidTokenException($"ManifestResourceToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.ManifestResource)}.");
             }
         }
@@ -398,8 +397,8 @@ namespace Seltavex.Metadata {
         }
 
         public void Validate() {
-            // Accepts up to row count + 1, and only when the reader enables validation.
-            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.NestedClass) + 1) {
+            // Accepts up to row count, and only when the reader enables validation.
+            if (Skimmer.ValidateTokens && Value > Skimmer.GetRowCount(TableIndex.NestedClass)) {
                 throw new InvalidTokenException($"NestedClassToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.NestedClass)}.");
             }
         }
