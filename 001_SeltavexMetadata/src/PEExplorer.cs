@@ -685,6 +685,9 @@ namespace Seltavex.Metadata
                                 while (stfiRemainingBytes > 0)
                                 {
                                     var strTableEntryLength = verInfoSegment.ReadUInt16(childOffset);
+                                    // An entry of length 0 ends the table, as stepping by it would
+                                    // never move on.
+                                    if (strTableEntryLength == 0) break;
                                     var strTableEntryValueLength = verInfoSegment.ReadUInt16(childOffset + 2);
                                     var strTableEntryOffset = childOffset + 6;
                                     var strTableEntryKey = verInfoSegment.ReadUnicodeVersionString(ref strTableEntryOffset);
@@ -704,6 +707,8 @@ namespace Seltavex.Metadata
                             default: throw new InvalidOperationException($"Unknown version child type {childType}");
                         }
 
+                        // A child of length 0 ends the block, as stepping by it would never move on.
+                        if (childLength == 0) break;
                         currentOffset = (uint)(currentOffset + childLength).Pad4ByteAlign();
                         remainingBytes = (long)length - currentOffset; // This byte length value is not PAD4 aligned so we're fine to bypass the remaining padding
                     }

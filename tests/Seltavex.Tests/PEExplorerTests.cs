@@ -138,6 +138,27 @@ namespace Seltavex.Tests
         }
 
         [Fact]
+        public void StopsAtAVersionEntryOfLengthZero()
+        {
+            // The fixture's VarFileInfo comes before its StringFileInfo, whose table opens with
+            // CompanyName, FileDescription and FileVersion; each entry starts with its length, 6
+            // bytes before its UTF-16 key.
+            VersionInfo Read(string key)
+            {
+                var bytes = Fixtures.FixtureBytes();
+                BitConverter.GetBytes((ushort)0).CopyTo(bytes, bytes.AsSpan().IndexOf(Encoding.Unicode.GetBytes(key)) - 6);
+                using var pe = new PEExplorer(new MemoryStream(bytes));
+                var read = System.Threading.Tasks.Task.Run(() => pe.VersionInfo);
+                Assert.True(read.Wait(TimeSpan.FromSeconds(10)), $"{key} of length 0 was read for ever");
+                return read.Result;
+            }
+
+            var noVarFileInfo = Read("VarFileInfo");
+            Assert.Equal((new Version(1, 2, 3, 4), 0), (noVarFileInfo.FileVersion, noVarFileInfo.VersionStrings.Count()));
+            Assert.Equal(new[] { "CompanyName", "FileDescription" }, Read("FileVersion").VersionStrings.Select(p => p.Item1));
+        }
+
+        [Fact]
         public void ReadsTheDebugData()
         {
             foreach (var path in new[] { Fixtures.FixturePath, NativePath })
