@@ -546,7 +546,7 @@ namespace Seltavex.Metadata
                         default:
                             throw new InvalidOperationException($"Unsupported CA value sig kind {p.Kind}.");
                     }
-                    var arg = ReadArg(blob, type, isArray);
+                    var arg = ReadArg(customAttribute.RowToken.Skimmer, blob, type, isArray);
                     fixedArgs.Add(arg.AsFixed(p));
                 }
 
@@ -601,7 +601,7 @@ namespace Seltavex.Metadata
                             // The member name comes after the type information and before the
                             // value.
                             var name = blob.ReadSerString();
-                            var namedArg = ReadArg(blob, type, isArray: isSZArray);
+                            var namedArg = ReadArg(customAttribute.RowToken.Skimmer, blob, type, isArray: isSZArray);
                             namedArgs.Add(namedArg.AsNamed(isProperty: argKind == ElementType.CustAttProp, name: name));
                         }
 
@@ -726,27 +726,30 @@ namespace Seltavex.Metadata
             }
         }
 
-        private static CAArg ReadArg(Stream blob, ElementType type, bool isArray)
+        private static CAArg ReadArg(MDSkimmer skimmer, Stream blob, ElementType type, bool isArray)
         {
             if (isArray)
             {
                 // The element count is a fixed 32-bit field. The SerString and ReadFixed* helpers
                 // read the following elements.
                 var elemCount = blob.ReadFixedUInt32();
+                // A count of 0xFFFFFFFF marks a null array, with no elements after it.
+                if (elemCount == uint.MaxValue)
+                    return new CAArg() { IsSZArray = true, Type = type, Value = null };
                 var elemVal = new List<object>();
                 for (int i = 0; i < elemCount; i++)
                 {
-                    elemVal.Add(DecodeCAValueElement(type, blob));
+                    elemVal.Add(DecodeCAValueElement(skimmer, type, blob));
                 }
                 return new CAArg() { IsSZArray = true, Type = type, Value = elemVal };
             }
             else
             {
-                return new CAArg() { Type = type, Value = DecodeCAValueElement(type, blob) };
+                return new CAArg() { Type = type, Value = DecodeCAValueElement(skimmer, type, blob) };
             }
         }
 
-        private static object DecodeCAValueElement(ElementType type, Stream blob)
+        private static object DecodeCAValueElement(MDSkimmer skimmer, ElementType type, Stream blob)
         {
             // Object and SzArray values carry nested type tags, so this recursion is limited in
             // the same way.
@@ -785,14 +788,15 @@ namespace Seltavex.Metadata
                 case ElementType.CustAttBoxed:
                     // A boxed object argument carries its own element-type byte before the value.
                     var realType = (ElementType)blob.ReadFixedByte();
-                    return DecodeCAValueElement(realType, blob);
+                    return DecodeCAValueElement(skimmer, realType, blob);
                 case ElementType.SzArray:
                     var arrayType = (ElementType)blob.ReadFixedByte();
-                    var arg = ReadArg(blob, arrayType, isArray: true);
+                    var arg = ReadArg(skimmer, blob, arrayType, isArray: true);
                     return arg.Value;
                 case ElementType.CustAttEnum:
-                    // Returns the string as read from the blob.
-                    return blob.ReadSerString();
+                    // A boxed enum names its type, and the value follows in the enum's underlying
+                    // type.
+                    return DecodeCAValueElement(skimmer, FindElementTypeForEnumName(skimmer, blob.ReadSerString()), blob);
                 default:
                     throw new InvalidOperationException($"Type unsupported for CA values ({type})");
             }

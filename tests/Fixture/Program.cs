@@ -25,6 +25,8 @@ namespace Fixture
 
         public string Note;
 
+        public object Tag;
+
         public int Level { get; set; }
     }
 
@@ -109,6 +111,7 @@ namespace Fixture
         public static extern int GetTickCount();
     }
 
+    [Marker("none", 0, 0, false, Color.Red, null, null, Tag = Color.Blue, Level = 5)]
     public static class Program
     {
         public static FixtureError LastError;

@@ -100,8 +100,8 @@ namespace Seltavex.Tests
         {
             using var sk = new MDSkimmer(Fixtures.FixturePath);
             var markerCtors = sk.GetTypeDefs().Single(t => t.TypeName.ToString() == "MarkerAttribute").EnumerateMethods().Select(m => m.Value).ToList();
-            var marker = sk.GetCustomAttributes().Single(c => c.Type.IsMethodDefToken && markerCtors.Contains(c.Type.ToMethodDefToken().Value));
-            var value = SignatureParser.DecodeCustomAttributeValue(marker);
+            var markers = sk.GetCustomAttributes().Where(c => c.Type.IsMethodDefToken && markerCtors.Contains(c.Type.ToMethodDefToken().Value)).ToList();
+            var value = SignatureParser.DecodeCustomAttributeValue(markers.Single(c => c.Parent.IsAssemblyToken));
 
             var fixedArgs = value.FixedArgs.Select(a => a.Value).ToList();
             Assert.Equal(new object[] { "assembly", 7, (short)-1, true, (short)-1 }, fixedArgs.Take(5));
@@ -111,6 +111,13 @@ namespace Seltavex.Tests
             Assert.Equal(new object[] { 1, 2 }, (List<object>)fixedArgs[6]);
 
             Assert.Equal(new (bool, string, object)[] { (false, "Note", "field"), (true, "Level", 3) }, value.NamedArgs.Select(a => (a.IsProperty, a.Name, a.Value)));
+
+            // Program's Marker passes a null Type and a null array (count 0xFFFFFFFF), then a boxed
+            // Color in the object field Tag: 0x51, 0x55, the enum's name, and its I2 value.
+            value = SignatureParser.DecodeCustomAttributeValue(markers.Single(c => c.Parent.IsTypeDefToken));
+            Assert.Equal(new object[] { null, null }, value.FixedArgs.Skip(5).Select(a => a.Value));
+            Assert.True(value.FixedArgs[6].IsSZArray);
+            Assert.Equal(new (string, object)[] { ("Tag", (short)-1), ("Level", 5) }, value.NamedArgs.Select(a => (a.Name, a.Value)));
         }
 
         [Fact]
