@@ -405,11 +405,12 @@ namespace Seltavex.Metadata
 
 			// The parameter count does not include the return type, which is decoded next.
 			var paramCount = blob.ReadUnsigned();
-			ret.Append(DecodeType(blob)); // this is the 'return type'
+			ret.Append(" " + DecodeType(blob)); // this is the 'return type'
+			var paramTypes = new List<string>();
 			for (var j = 0U; j < paramCount; j += 1)
 			{
 				var returned = DecodeType(blob, allowVarArgsSentinel && isVariadic, out var foundSentinel);
-				ret.Append(returned);
+				paramTypes.Add(returned);
 				if (foundSentinel)
 				{
 					// The sentinel is not a parameter, so the loop counter is stepped back to
@@ -417,6 +418,7 @@ namespace Seltavex.Metadata
 					j -= 1;
 				}
 			}
+			ret.Append("(" + String.Join(", ", paramTypes) + ")");
 
 			return ret.ToString();
 		}

@@ -109,6 +109,8 @@ namespace Fixture
     {
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern int GetTickCount();
+
+        public static unsafe delegate*<int, string, bool> Check;
     }
 
     [Marker("none", 0, 0, false, Color.Red, null, null, Tag = Color.Blue, Level = 5)]

@@ -24,6 +24,7 @@ namespace Seltavex.Tests
             SigTypeKind.GenericVar => "!" + t.GetGenericVarIndex(),
             SigTypeKind.GenericMethodVar => "!!" + t.GetGenericVarIndex(),
             SigTypeKind.GenericInst => $"{N(t.GetGenericInstInfo().Type)}<{string.Join(",", t.GetGenericInstInfo().GenericArgs.Select(N))}>",
+            SigTypeKind.FunctionPointer => "fnptr " + N(t.GetFunctionPointerSig()),
             _ => t.GetToken().IsTypeDefToken ? t.GetToken().ToTypeDefRow().TypeName.ToString() : t.GetToken().ToTypeRefRow().TypeName.ToString(),
         };
 
@@ -218,6 +219,7 @@ namespace Seltavex.Tests
             Assert.Equal("FIELD szarray int32[]", fields["Primes"]);
             Assert.Equal("FIELD class System.Func`2<class Fixture.Circle, float64>", fields["<>9__1_0"]);
             Assert.Equal("FIELD valuetype Fixture.Color", fields["Blue"]);
+            Assert.Equal("FIELD fnptr: DEFAULT bool(int32, string)", fields["Check"]);
 
             Assert.Contains("szarray int32[] pinned", pretty.GetLocalVarSigInfo(SignatureTests.LocalsOf(sk, "First")));
             Assert.StartsWith("LOCAL_SIG: {class System.Collections.Generic.List`1<class Fixture.FixtureError>, ", pretty.GetLocalVarSigInfo(SignatureTests.LocalsOf(sk, "Guarded")));
