@@ -164,7 +164,8 @@ namespace Seltavex.Metadata
 
         public static uint ReadTokenFromSig(this Stream stream)
         {
-            return stream.ReadFixedUInt32();
+            // A signature stores a TypeDefOrRefOrSpec coded index as a compressed unsigned integer.
+            return stream.ReadUnsigned();
         }
 
         static byte[] ReadBytes(this Stream stream, int count)
