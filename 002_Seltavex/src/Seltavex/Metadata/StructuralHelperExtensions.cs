@@ -149,7 +149,7 @@ namespace Seltavex.Metadata
         }
         /// <summary>
         /// Both maps are built together under one lock, and only MethodDefiningTypes is tested, so
-        /// it must be assigned first and FieldDefiningTypes filled in the same pass.
+        /// it is assigned last, once both maps are filled.
         /// </summary>
         public static (Dictionary<MethodDefToken, TypeDefToken> MethodToType, Dictionary<FieldToken, TypeDefToken> FieldToType) GetDefiningTypes(this MDSkimmer skimmer)
         {
@@ -161,8 +161,8 @@ namespace Seltavex.Metadata
                 {
                     if (wrapper.MethodDefiningTypes == null)
                     {
-                        wrapper.MethodDefiningTypes = new Dictionary<MethodDefToken, TypeDefToken>();
-                        wrapper.FieldDefiningTypes = new Dictionary<FieldToken, TypeDefToken>();
+                        var methodDefiningTypes = new Dictionary<MethodDefToken, TypeDefToken>();
+                        var fieldDefiningTypes = new Dictionary<FieldToken, TypeDefToken>();
 
                         foreach (var typeDef in skimmer.GetTypeDefs(false))
                         {
@@ -170,13 +170,15 @@ namespace Seltavex.Metadata
                             {
                                 // Add throws on a method or field listed under two types, which
                                 // happens only if the method or field lists overlap.
-                                wrapper.MethodDefiningTypes.Add(m, typeDef.RowToken);
+                                methodDefiningTypes.Add(m, typeDef.RowToken);
                             }
                             foreach (var f in typeDef.EnumerateFields())
                             {
-                                wrapper.FieldDefiningTypes.Add(f, typeDef.RowToken);
+                                fieldDefiningTypes.Add(f, typeDef.RowToken);
                             }
                         }
+                        wrapper.FieldDefiningTypes = fieldDefiningTypes;
+                        wrapper.MethodDefiningTypes = methodDefiningTypes;
                     }
                 }
             }
