@@ -59,9 +59,9 @@ namespace Seltavex.Metadata
 				hash = hash * 31 + Kind.GetHashCode();
 				hash = hash * 31 + Table.GetHashCode();
 				hash = hash * 31 + RowId.GetHashCode();
-				hash = hash * 31 + Column?.GetHashCode() ?? 0;
+				hash = hash * 31 + (Column?.GetHashCode() ?? 0);
 				hash = hash * 31 + _TokenValue.GetHashCode();
-				hash = hash * 31 + Instruction?.GetHashCode() ?? 0;
+				hash = hash * 31 + (Instruction?.GetHashCode() ?? 0);
 				return (int)hash;
 			}
 		}

@@ -722,7 +722,7 @@ namespace Seltavex.Metadata
                     case EHKind.Fault:
                         break;
                     default:
-                        throw new InvalidOperationException($"Unsupported EH kind 0x{clause.Kind:x8}");
+                        throw new InvalidOperationException($"Unsupported EH kind 0x{(uint)clause.Kind:x8}");
                 }
 
             }

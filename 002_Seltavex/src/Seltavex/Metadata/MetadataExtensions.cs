@@ -505,9 +505,9 @@ namespace Seltavex.Metadata
             typeNameBuilder.Append(typeName);
             int tickLocation = typeName.IndexOf('`');
             // Searching for '.' starts after the backtick, so only a nesting separator that
-            // follows the arity is found; with no backtick this scans from index 0 and can pick up
-            // a namespace dot. Example: "N.Outer`1.Inner" gives tick 7 and nested 9.
-            int nestedLocation = typeName.IndexOf('.', tickLocation + 1);
+            // follows the arity is found; with no backtick there is none. Example:
+            // "N.Outer`1.Inner" gives tick 7 and nested 9.
+            int nestedLocation = tickLocation < 0 ? -1 : typeName.IndexOf('.', tickLocation + 1);
             // Truncating at the backtick drops the arity and anything after it; for
             // "N.Outer`1.Inner" the builder becomes "N.Outer", then "<args>" is added, then
             // ".Inner" is re-appended from nestedLocation, giving "N.Outer<System.Int32>.Inner".
