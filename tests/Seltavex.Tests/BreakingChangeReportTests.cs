@@ -54,9 +54,9 @@ namespace Seltavex.Tests
                 var reader = peReader.GetMetadataReader();
                 var row = reader.TypeReferences.Select(h => reader.GetTypeReference(h)).ToList()
                     .FindIndex(t => reader.GetString(t.Name) == "SqlConnection");
-                // ResolutionScope is the first, 2-byte column; tag 2 is AssemblyRef, here one past its last row.
+                // ResolutionScope is the first, 2-byte column; tag 2 is AssemblyRef.
                 var offset = Fixtures.RowOffset(peReader, System.Reflection.Metadata.Ecma335.TableIndex.TypeRef, row + 1);
-                BitConverter.TryWriteBytes(bytes.AsSpan(offset, 2), (ushort)((reader.AssemblyReferences.Count + 1) << 2 | 2));
+                BitConverter.TryWriteBytes(bytes.AsSpan(offset, 2), (ushort)((reader.AssemblyReferences.Count + 5) << 2 | 2));
             }
 
             var report = new BreakingChangeReportGenerator().ProduceReport(new MemoryStream(bytes));

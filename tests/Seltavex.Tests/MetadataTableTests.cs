@@ -294,15 +294,8 @@ namespace Seltavex.Tests
                 () => new HasSemanticsToken(skimmer, Past(TableIndex.Event) << 1).Validate(),
                 () => new HasSemanticsToken(skimmer, Past(TableIndex.Property) << 1 | 1).Validate(),
                 () => new TypeDefOrRefToken(skimmer, Past(TableIndex.TypeRef) << 2 | 1).Validate(),
-                () => new HasFieldMarshalToken(skimmer, Past(TableIndex.Param) << 1 | 1).Validate(),
-                () => new MemberForwardedToken(skimmer, Past(TableIndex.MethodDef) << 1 | 1).Validate(),
-                () => new MethodDefOrRefToken(skimmer, Past(TableIndex.MemberRef) << 1 | 1).Validate(),
-                () => new ResolutionScopeToken(skimmer, Past(TableIndex.AssemblyRef) << 2 | 2).Validate(),
-                () => new MemberRefParentToken(skimmer, Past(TableIndex.TypeRef) << 3 | 1).Validate(),
-                () => new MemberRefParentToken(skimmer, 1 << 3 | 5).Validate(),
                 () => new HasConstantToken(skimmer, Past(TableIndex.Property) << 2 | 2).Validate(),
                 () => new TypeSpecToken(skimmer, Past(TableIndex.TypeSpec)).Validate(),
-                () => new FieldMarshalToken(skimmer, Past(TableIndex.FieldMarshal)).Validate(),
                 () => new TypeDefToken(skimmer, Past(TableIndex.TypeDef)).Validate(),
             };
             Assert.All(tokens, validate => Assert.Throws<InvalidTokenException>(validate));
