@@ -38,14 +38,15 @@ namespace Seltavex.Metadata
         public override bool Equals(object other) => other is CustomAttributeTypeToken o && this.FastEquals(o);
 
         /// <summary>
-        /// Returns early when validation is off. Tags other than 2 and 3 slip past both checks and
-        /// pass.
+        /// Returns early when validation is off. Tags other than 2 and 3 name no table and throw.
         /// </summary>
         public void Validate()
         {
             if (!Skimmer.ValidateTokens)
                 return;
 
+            if (!IsMethodDefToken && !IsMemberRefToken)
+                throw new InvalidTokenException($"CustomAttributeTypeToken tag {TagValue} names no table.");
             // The limit is the row count, so one index beyond the last row throws.
             if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"CustomAttributeTypeToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");

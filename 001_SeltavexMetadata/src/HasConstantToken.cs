@@ -49,7 +49,9 @@ namespace Seltavex.Metadata
             if (!Skimmer.ValidateTokens)
                 return;
             // Only the table named by the tag is checked, against its own count. A tag-3 token
-            // passes Validate unchanged.
+            // names no table and throws.
+            if (TagValue == 3)
+                throw new InvalidTokenException($"HasConstantToken tag {TagValue} names no table.");
             if (this.IsFieldToken && Value > Skimmer.GetRowCount(TableIndex.Field))
                 throw new InvalidTokenException($"HasConstantToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Field)}.");
             if (this.IsParamToken && Value > Skimmer.GetRowCount(TableIndex.Param))

@@ -58,6 +58,10 @@ namespace Seltavex.Metadata
             // When the skimmer has token checks turned off, this returns at once and no table is
             // checked. The row counts are then never read.
             if (!Skimmer.ValidateTokens) return;
+            // A tag from 22 to 31 names no table, so it throws with the tag in the message, since
+            // ToString throws for it.
+            if (TagValue > 21)
+                throw new InvalidTokenException($"HasCustomAttributeToken tag {TagValue} names no table.");
             // Each tag is tested against its own table. A row number may go up to the row count
             // before this throws, so with 10 MethodDef rows, 10 passes and 11 throws. Row number 0
             // is never rejected here.
@@ -135,8 +139,7 @@ namespace Seltavex.Metadata
             if (IsGenericParamConstraintToken) table = nameof(TableIndex.GenericParamConstraint);
             if (IsMethodSpecToken) table = nameof(TableIndex.MethodSpec);
             // A tag from 22 to 31 fits in the five bits but names no table here, so ToString
-            // throws for it. Validate formats the token into its message, so it can throw here as
-            // well.
+            // throws for it. Validate rejects such a tag before it formats a message.
             if (table == null) throw new InvalidOperationException($"Invalid table kind. Tag: {TagValue}");
             return $"HasCustomAttributeToken: {table} - {Value}";
         }

@@ -71,8 +71,10 @@ namespace Seltavex.Metadata
             // tag 1 (MethodDef) and row 3.
             if (IsMethodDefToken && Value > Skimmer.GetRowCount(TableIndex.MethodDef))
                 throw new InvalidTokenException($"HasDeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.MethodDef)}.");
-            // Tag 3 matches none of these checks, so Validate returns without throwing for it;
-            // only ToString rejects it.
+            // Tag 3 names no table, so it throws here with the tag alone, since ToString throws
+            // for it.
+            if (TagValue == 3)
+                throw new InvalidTokenException($"HasDeclSecurityToken tag {TagValue} names no table.");
             if (IsAssemblyToken && Value > Skimmer.GetRowCount(TableIndex.Assembly))
                 throw new InvalidTokenException($"HasDeclSecurityToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.Assembly)}.");
         }
@@ -94,8 +96,7 @@ namespace Seltavex.Metadata
             if (IsAssemblyToken)
                 tableKind = "Assembly";
             // Reached with tag 3, which the two-bit mask can yield but no kind uses. Validate
-            // builds its message from this method, so a bad tag there throws
-            // InvalidOperationException instead.
+            // rejects that tag before it builds a message from this method.
             if (tableKind == null)
                 throw new InvalidOperationException($"Invalid table kind. Tag: {TagValue}");
 

@@ -43,14 +43,16 @@ namespace Seltavex.Metadata
         public override bool Equals(object other) => other is ImplementationToken o && this.FastEquals(o);
 
         /// <summary>
-        /// Does nothing when the skimmer has validation turned off. A tag of 3 passes every check,
-        /// because none of the tag tests match it.
+        /// Does nothing when the skimmer has validation turned off. A tag of 3 names no table and
+        /// throws.
         /// </summary>
         public void Validate()
         {
             if (!Skimmer.ValidateTokens)
                 return;
 
+            if (TagValue == 3)
+                throw new InvalidTokenException($"ImplementationToken tag {TagValue} names no table.");
             // The row may be as large as the row count, so one past the last row throws.
             if (IsFileToken && Value > Skimmer.GetRowCount(TableIndex.File))
                 throw new InvalidTokenException($"ImplementationToken {this} is outside the rowcount {Skimmer.GetRowCount(TableIndex.File)}.");

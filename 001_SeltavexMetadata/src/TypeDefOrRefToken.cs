@@ -18,8 +18,7 @@ namespace Seltavex.Metadata
         public uint RawValue { get; }
 
         /// <summary>
-        /// Tag 3 fits in the two bits but names no table; ToString throws for it and Validate skips
-        /// it.
+        /// Tag 3 fits in the two bits but names no table; ToString and Validate throw for it.
         /// </summary>
         public ushort TagValue => (ushort)(RawValue & 3);
         public uint Value => RawValue >> 2;
@@ -50,6 +49,8 @@ namespace Seltavex.Metadata
         {
             if (!Skimmer.ValidateTokens)
                 return;
+            if (TagValue == 3)
+                throw new InvalidTokenException($"TypeDefOrRefToken tag {TagValue} names no table.");
             // Each table is checked against its own row count, allowing up to count. Only the
             // branch matching the tag runs.
             if (this.IsTypeDefToken && Value > Skimmer.GetRowCount(TableIndex.TypeDef))
