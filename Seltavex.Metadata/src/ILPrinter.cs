@@ -605,668 +605,668 @@ namespace Seltavex.Metadata
             switch (opCode)
             {
                 //primitive3.ecmp (page 165 of EMCA spoc)  --- TABLE 3: DEFINED OPCODES (top-to-bottom, left-to-right)
-                case ((byte)'\x0'):
+                case 0x00:
                     nop();
                     break;
-                case (byte)'\x0' + (byte)'\x1':
+                case 0x01:
                     @break();
                     break;
-                case (byte)'\x0' + (byte)'\x2':
+                case 0x02:
                     ldarg_0();
                     break;
-                case (byte)'\x0' + (byte)'\x3':
+                case 0x03:
                     ldarg_1();
                     break;
-                case (byte)'\x0' + (byte)'\x4':
+                case 0x04:
                     ldarg_2();
                     break;
-                case (byte)'\x0' + (byte)'\x5':
+                case 0x05:
                     ldarg_3();
                     break;
-                case (byte)'\x0' + (byte)'\x6':
+                case 0x06:
                     ldloc_0();
                     break;
-                case (byte)'\x0' + (byte)'\x7':
+                case 0x07:
                     ldloc_1();
                     break;
-                case (byte)'\x0' + (byte)'\x8':
+                case 0x08:
                     ldloc_2();
                     break;
-                case (byte)'\x0' + (byte)'\x9':
+                case 0x09:
                     ldloc_3();
                     break;
-                case (byte)'\x0' + (byte)'\xa':
+                case 0x0A:
                     stloc_0();
                     break;
-                case (byte)'\x0' + (byte)'\xb':
+                case 0x0B:
                     stloc_1();
                     break;
-                case (byte)'\x0' + (byte)'\xc':
+                case 0x0C:
                     stloc_2();
                     break;
-                case (byte)'\x0' + (byte)'\xd':
+                case 0x0D:
                     stloc_3();
                     break;
-                case (byte)'\x0' + (byte)'\xe':
+                case 0x0E:
                     ldarg_s();
                     break;
-                case (byte)'\x0' + (byte)'\xf':
+                case 0x0F:
                     ldarga_s();
                     break;
-                case (byte)'\x0' + (byte)'\x10':
+                case 0x10:
                     starg_s();
                     break;
-                case (byte)'\x0' + (byte)'\x11':
+                case 0x11:
                     ldloc_s();
                     break;
-                case (byte)'\x0' + (byte)'\x12':
+                case 0x12:
                     ldloca_s();
                     break;
-                case (byte)'\x0' + (byte)'\x13':
+                case 0x13:
                     stloc_s();
                     break;
-                case (byte)'\x0' + (byte)'\x14':
+                case 0x14:
                     ldnull();
                     break;
-                case (byte)'\x0' + (byte)'\x15':
+                case 0x15:
                     ldc_i4_m1();
                     break;
-                case (byte)'\x0' + (byte)'\x16':
+                case 0x16:
                     ldc_i4_0();
                     break;
-                case (byte)'\x0' + (byte)'\x17':
+                case 0x17:
                     ldc_i4_1();
                     break;
-                case (byte)'\x0' + (byte)'\x18':
+                case 0x18:
                     ldc_i4_2();
                     break;
-                case (byte)'\x0' + (byte)'\x19':
+                case 0x19:
                     ldc_i4_3();
                     break;
-                case (byte)'\x0' + (byte)'\x1a':
+                case 0x1A:
                     ldc_i4_4();
                     break;
-                case (byte)'\x0' + (byte)'\x1b':
+                case 0x1B:
                     ldc_i4_5();
                     break;
-                case (byte)'\x0' + (byte)'\x1c':
+                case 0x1C:
                     ldc_i4_6();
                     break;
-                case (byte)'\x0' + (byte)'\x1d':
+                case 0x1D:
                     ldc_i4_7();
                     break;
-                case (byte)'\x0' + (byte)'\x1e':
+                case 0x1E:
                     ldc_i4_8();
                     break;
-                case (byte)'\x0' + (byte)'\x1f':
+                case 0x1F:
                     ldc_i4_s();
                     break;
-                case (byte)'\x0' + (byte)'\x20':
+                case 0x20:
                     ldc_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x21':
+                case 0x21:
                     ldc_i8();
                     break;
-                case (byte)'\x0' + (byte)'\x22':
+                case 0x22:
                     ldc_r4();
                     break;
-                case (byte)'\x0' + (byte)'\x23':
+                case 0x23:
                     ldc_r8();
                     break;
-                case (byte)'\x0' + (byte)'\x25':
+                case 0x25:
                     dup();
                     break;
-                case (byte)'\x0' + (byte)'\x26':
+                case 0x26:
                     pop();
                     break;
-                case (byte)'\x0' + (byte)'\x27':
+                case 0x27:
                     jmp();
                     break;
-                case (byte)'\x0' + (byte)'\x28':
+                case 0x28:
                     call();
                     break;
-                case (byte)'\x0' + (byte)'\x29':
+                case 0x29:
                     calli();
                     break;
-                case (byte)'\x0' + (byte)'\x2a':
+                case 0x2A:
                     ret();
                     break;
-                case (byte)'\x0' + (byte)'\x2b':
+                case 0x2B:
                     br_s();
                     break;
-                case (byte)'\x0' + (byte)'\x2c':
+                case 0x2C:
                     brfalse_s();
                     break;
-                case (byte)'\x0' + (byte)'\x2d':
+                case 0x2D:
                     brtrue_s();
                     break;
-                case (byte)'\x0' + (byte)'\x2e':
+                case 0x2E:
                     beq_s();
                     break;
-                case (byte)'\x0' + (byte)'\x2f':
+                case 0x2F:
                     bge_s();
                     break;
-                case (byte)'\x0' + (byte)'\x30':
+                case 0x30:
                     bgt_s();
                     break;
-                case (byte)'\x0' + (byte)'\x31':
+                case 0x31:
                     ble_s();
                     break;
-                case (byte)'\x0' + (byte)'\x32':
+                case 0x32:
                     blt_s();
                     break;
-                case (byte)'\x0' + (byte)'\x33':
+                case 0x33:
                     bne_un_s();
                     break;
-                case (byte)'\x0' + (byte)'\x34':
+                case 0x34:
                     bge_un_s();
                     break;
-                case (byte)'\x0' + (byte)'\x35':
+                case 0x35:
                     bgt_un_s();
                     break;
-                case (byte)'\x0' + (byte)'\x36':
+                case 0x36:
                     ble_un_s();
                     break;
-                case (byte)'\x0' + (byte)'\x37':
+                case 0x37:
                     blt_un_s();
                     break;
-                case (byte)'\x0' + (byte)'\x38':
+                case 0x38:
                     br();
                     break;
-                case (byte)'\x0' + (byte)'\x39':
+                case 0x39:
                     brfalse();
                     break;
-                case (byte)'\x0' + (byte)'\x3a':
+                case 0x3A:
                     brtrue();
                     break;
-                case (byte)'\x0' + (byte)'\x3b':
+                case 0x3B:
                     beq();
                     break;
-                case (byte)'\x0' + (byte)'\x3c':
+                case 0x3C:
                     bge();
                     break;
-                case (byte)'\x0' + (byte)'\x3d':
+                case 0x3D:
                     bgt();
                     break;
-                case (byte)'\x0' + (byte)'\x3e':
+                case 0x3E:
                     ble();
                     break;
-                case (byte)'\x0' + (byte)'\x3f':
+                case 0x3F:
                     blt();
                     break;
-                case (byte)'\x0' + (byte)'\x40':
+                case 0x40:
                     bne_un();
                     break;
-                case (byte)'\x0' + (byte)'\x41':
+                case 0x41:
                     bge_un();
                     break;
-                case (byte)'\x0' + (byte)'\x42':
+                case 0x42:
                     bgt_un();
                     break;
-                case (byte)'\x0' + (byte)'\x43':
+                case 0x43:
                     ble_un();
                     break;
-                case (byte)'\x0' + (byte)'\x44':
+                case 0x44:
                     blt_un();
                     break;
-                case (byte)'\x0' + (byte)'\x45':
+                case 0x45:
                     @switch();
                     break;
-                case (byte)'\x0' + (byte)'\x46':
+                case 0x46:
                     ldind_i1();
                     break;
-                case (byte)'\x0' + (byte)'\x47':
+                case 0x47:
                     ldind_u1();
                     break;
-                case (byte)'\x0' + (byte)'\x48':
+                case 0x48:
                     ldind_i2();
                     break;
-                case (byte)'\x0' + (byte)'\x49':
+                case 0x49:
                     ldind_u2();
                     break;
-                case (byte)'\x0' + (byte)'\x4a':
+                case 0x4A:
                     ldind_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x4b':
+                case 0x4B:
                     ldind_u4();
                     break;
-                case (byte)'\x0' + (byte)'\x4c':
+                case 0x4C:
                     ldind_i8();
                     break;
-                case (byte)'\x0' + (byte)'\x4d':
+                case 0x4D:
                     ldind_i();
                     break;
-                case (byte)'\x0' + (byte)'\x4e':
+                case 0x4E:
                     ldind_r4();
                     break;
-                case (byte)'\x0' + (byte)'\x4f':
+                case 0x4F:
                     ldind_r8();
                     break;
-                case (byte)'\x0' + (byte)'\x50':
+                case 0x50:
                     ldind_ref();
                     break;
-                case (byte)'\x0' + (byte)'\x51':
+                case 0x51:
                     stind_ref();
                     break;
-                case (byte)'\x0' + (byte)'\x52':
+                case 0x52:
                     stind_i1();
                     break;
-                case (byte)'\x0' + (byte)'\x53':
+                case 0x53:
                     stind_i2();
                     break;
-                case (byte)'\x0' + (byte)'\x54':
+                case 0x54:
                     stind_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x55':
+                case 0x55:
                     stind_i8();
                     break;
-                case (byte)'\x0' + (byte)'\x56':
+                case 0x56:
                     stind_r4();
                     break;
-                case (byte)'\x0' + (byte)'\x57':
+                case 0x57:
                     stind_r8();
                     break;
-                case (byte)'\x0' + (byte)'\x58':
+                case 0x58:
                     add();
                     break;
-                case (byte)'\x0' + (byte)'\x59':
+                case 0x59:
                     sub();
                     break;
-                case (byte)'\x0' + (byte)'\x5a':
+                case 0x5A:
                     mul();
                     break;
-                case (byte)'\x0' + (byte)'\x5b':
+                case 0x5B:
                     div();
                     break;
-                case (byte)'\x0' + (byte)'\x5c':
+                case 0x5C:
                     div_un();
                     break;
-                case (byte)'\x0' + (byte)'\x5d':
+                case 0x5D:
                     rem();
                     break;
-                case (byte)'\x0' + (byte)'\x5e':
+                case 0x5E:
                     rem_un();
                     break;
-                case (byte)'\x0' + (byte)'\x5f':
+                case 0x5F:
                     and();
                     break;
-                case (byte)'\x0' + (byte)'\x60':
+                case 0x60:
                     or();
                     break;
-                case (byte)'\x0' + (byte)'\x61':
+                case 0x61:
                     xor();
                     break;
-                case (byte)'\x0' + (byte)'\x62':
+                case 0x62:
                     shl();
                     break;
-                case (byte)'\x0' + (byte)'\x63':
+                case 0x63:
                     shr();
                     break;
-                case (byte)'\x0' + (byte)'\x64':
+                case 0x64:
                     shr_un();
                     break;
-                case (byte)'\x0' + (byte)'\x65':
+                case 0x65:
                     neg();
                     break;
-                case (byte)'\x0' + (byte)'\x66':
+                case 0x66:
                     not();
                     break;
-                case (byte)'\x0' + (byte)'\x67':
+                case 0x67:
                     conv_i1();
                     break;
-                case (byte)'\x0' + (byte)'\x68':
+                case 0x68:
                     conv_i2();
                     break;
-                case (byte)'\x0' + (byte)'\x69':
+                case 0x69:
                     conv_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x6a':
+                case 0x6A:
                     conv_i8();
                     break;
-                case (byte)'\x0' + (byte)'\x6b':
+                case 0x6B:
                     conv_r4();
                     break;
-                case (byte)'\x0' + (byte)'\x6c':
+                case 0x6C:
                     conv_r8();
                     break;
-                case (byte)'\x0' + (byte)'\x6d':
+                case 0x6D:
                     conv_u4();
                     break;
-                case (byte)'\x0' + (byte)'\x6e':
+                case 0x6E:
                     conv_u8();
                     break;
-                case (byte)'\x0' + (byte)'\x6f':
+                case 0x6F:
                     callvirt();
                     break;
-                case (byte)'\x0' + (byte)'\x70':
+                case 0x70:
                     cpobj();
                     break;
-                case (byte)'\x0' + (byte)'\x71':
+                case 0x71:
                     ldobj();
                     break;
-                case (byte)'\x0' + (byte)'\x72':
+                case 0x72:
                     ldstr();
                     break;
-                case (byte)'\x0' + (byte)'\x73':
+                case 0x73:
                     newobj();
                     break;
-                case (byte)'\x0' + (byte)'\x74':
+                case 0x74:
                     castclass();
                     break;
-                case (byte)'\x0' + (byte)'\x75':
+                case 0x75:
                     isinst();
                     break;
-                case (byte)'\x0' + (byte)'\x76':
+                case 0x76:
                     conv_r_un();
                     break;
-                case (byte)'\x0' + (byte)'\x79':
+                case 0x79:
                     unbox();
                     break;
-                case (byte)'\x0' + (byte)'\x7a':
+                case 0x7A:
                     @throw();
                     break;
-                case (byte)'\x0' + (byte)'\x7b':
+                case 0x7B:
                     ldfld();
                     break;
-                case (byte)'\x0' + (byte)'\x7c':
+                case 0x7C:
                     ldflda();
                     break;
-                case (byte)'\x0' + (byte)'\x7d':
+                case 0x7D:
                     stfld();
                     break;
-                case (byte)'\x0' + (byte)'\x7e':
+                case 0x7E:
                     ldsfld();
                     break;
-                case (byte)'\x0' + (byte)'\x7f':
+                case 0x7F:
                     ldsflda();
                     break;
-                case (byte)'\x0' + (byte)'\x80':
+                case 0x80:
                     stsfld();
                     break;
-                case (byte)'\x0' + (byte)'\x81':
+                case 0x81:
                     stobj();
                     break;
-                case (byte)'\x0' + (byte)'\x82':
+                case 0x82:
                     conv_ovf_i1_un();
                     break;
-                case (byte)'\x0' + (byte)'\x83':
+                case 0x83:
                     conv_ovf_i2_un();
                     break;
-                case (byte)'\x0' + (byte)'\x84':
+                case 0x84:
                     conv_ovf_i4_un();
                     break;
-                case (byte)'\x0' + (byte)'\x85':
+                case 0x85:
                     conv_ovf_i8_un();
                     break;
-                case (byte)'\x0' + (byte)'\x86':
+                case 0x86:
                     conv_ovf_u1_un();
                     break;
-                case (byte)'\x0' + (byte)'\x87':
+                case 0x87:
                     conv_ovf_u2_un();
                     break;
-                case (byte)'\x0' + (byte)'\x88':
+                case 0x88:
                     conv_ovf_u4_un();
                     break;
-                case (byte)'\x0' + (byte)'\x89':
+                case 0x89:
                     conv_ovf_u8_un();
                     break;
-                case (byte)'\x0' + (byte)'\x8a':
+                case 0x8A:
                     conv_ovf_i_un();
                     break;
-                case (byte)'\x0' + (byte)'\x8b':
+                case 0x8B:
                     conv_ovf_u_un();
                     break;
-                case (byte)'\x0' + (byte)'\x8c':
+                case 0x8C:
                     box();
                     break;
-                case (byte)'\x0' + (byte)'\x8d':
+                case 0x8D:
                     newarr();
                     break;
-                case (byte)'\x0' + (byte)'\x8e':
+                case 0x8E:
                     ldlen();
                     break;
-                case (byte)'\x0' + (byte)'\x8f':
+                case 0x8F:
                     ldelema();
                     break;
-                case (byte)'\x0' + (byte)'\x90':
+                case 0x90:
                     ldelem_i1();
                     break;
-                case (byte)'\x0' + (byte)'\x91':
+                case 0x91:
                     ldelem_u1();
                     break;
-                case (byte)'\x0' + (byte)'\x92':
+                case 0x92:
                     ldelem_i2();
                     break;
-                case (byte)'\x0' + (byte)'\x93':
+                case 0x93:
                     ldelem_u2();
                     break;
-                case (byte)'\x0' + (byte)'\x94':
+                case 0x94:
                     ldelem_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x95':
+                case 0x95:
                     ldelem_u4();
                     break;
-                case (byte)'\x0' + (byte)'\x96':
+                case 0x96:
                     ldelem_i8();
                     break;
-                case (byte)'\x0' + (byte)'\x97':
+                case 0x97:
                     ldelem_i();
                     break;
-                case (byte)'\x0' + (byte)'\x98':
+                case 0x98:
                     ldelem_r4();
                     break;
-                case (byte)'\x0' + (byte)'\x99':
+                case 0x99:
                     ldelem_r8();
                     break;
-                case (byte)'\x0' + (byte)'\x9a':
+                case 0x9A:
                     ldelem_ref();
                     break;
-                case (byte)'\x0' + (byte)'\x9b':
+                case 0x9B:
                     stelem_i();
                     break;
-                case (byte)'\x0' + (byte)'\x9c':
+                case 0x9C:
                     stelem_i1();
                     break;
-                case (byte)'\x0' + (byte)'\x9d':
+                case 0x9D:
                     stelem_i2();
                     break;
-                case (byte)'\x0' + (byte)'\x9e':
+                case 0x9E:
                     stelem_i4();
                     break;
-                case (byte)'\x0' + (byte)'\x9f':
+                case 0x9F:
                     stelem_i8();
                     break;
-                case (byte)'\x0' + (byte)'\xa0':
+                case 0xA0:
                     stelem_r4();
                     break;
-                case (byte)'\x0' + (byte)'\xa1':
+                case 0xA1:
                     stelem_r8();
                     break;
-                case (byte)'\x0' + (byte)'\xa2':
+                case 0xA2:
                     stelem_ref();
                     break;
-                case (byte)'\x0' + (byte)'\xa3':
+                case 0xA3:
                     ldelem();
                     break;
-                case (byte)'\x0' + (byte)'\xa4':
+                case 0xA4:
                     stelem();
                     break;
-                case (byte)'\x0' + (byte)'\xa5':
+                case 0xA5:
                     unbox_any();
                     break;
-                case (byte)'\x0' + (byte)'\xb3':
+                case 0xB3:
                     conv_ovf_i1();
                     break;
-                case (byte)'\x0' + (byte)'\xb4':
+                case 0xB4:
                     conv_ovf_u1();
                     break;
-                case (byte)'\x0' + (byte)'\xb5':
+                case 0xB5:
                     conv_ovf_i2();
                     break;
-                case (byte)'\x0' + (byte)'\xb6':
+                case 0xB6:
                     conv_ovf_u2();
                     break;
-                case (byte)'\x0' + (byte)'\xb7':
+                case 0xB7:
                     conv_ovf_i4();
                     break;
-                case (byte)'\x0' + (byte)'\xb8':
+                case 0xB8:
                     conv_ovf_u4();
                     break;
-                case (byte)'\x0' + (byte)'\xb9':
+                case 0xB9:
                     conv_ovf_i8();
                     break;
-                case (byte)'\x0' + (byte)'\xba':
+                case 0xBA:
                     conv_ovf_u8();
                     break;
-                case (byte)'\x0' + 194:
+                case 0xC2:
                     refanyval();
                     break;
-                case (byte)'\x0' + 195:
+                case 0xC3:
                     ckfinite();
                     break;
-                case (byte)'\x0' + 198:
+                case 0xC6:
                     mkrefany();
                     break;
-                case (byte)'\x0' + 208:
+                case 0xD0:
                     ldtoken();
                     break;
-                case (byte)'\x0' + 209:
+                case 0xD1:
                     conv_u2();
                     break;
-                case (byte)'\x0' + 210:
+                case 0xD2:
                     conv_u1();
                     break;
-                case (byte)'\x0' + 211:
+                case 0xD3:
                     conv_i();
                     break;
-                case (byte)'\x0' + 212:
+                case 0xD4:
                     conv_ovf_i();
                     break;
-                case (byte)'\x0' + 213:
+                case 0xD5:
                     conv_ovf_u();
                     break;
-                case (byte)'\x0' + 214:
+                case 0xD6:
                     add_ovf();
                     break;
-                case (byte)'\x0' + 215:
+                case 0xD7:
                     add_ovf_un();
                     break;
-                case (byte)'\x0' + 216:
+                case 0xD8:
                     mul_ovf();
                     break;
-                case (byte)'\x0' + 217:
+                case 0xD9:
                     mul_ovf_un();
                     break;
-                case (byte)'\x0' + 218:
+                case 0xDA:
                     sub_ovf();
                     break;
-                case (byte)'\x0' + 219:
+                case 0xDB:
                     sub_ovf_un();
                     break;
-                case (byte)'\x0' + 220:
+                case 0xDC:
                     endfinally();
                     break;
-                case (byte)'\x0' + 221:
+                case 0xDD:
                     leave();
                     break;
-                case (byte)'\x0' + 222:
+                case 0xDE:
                     leave_s();
                     break;
-                case (byte)'\x0' + 223:
+                case 0xDF:
                     stind_i();
                     break;
-                case (byte)'\x0' + 224:
+                case 0xE0:
                     conv_u();
                     break;
                 // 0xFE is the prefix for two-byte opcodes. The instruction offset stays at the
                 // prefix byte, and the second byte selects the operation.
-                case ((byte)'\x0' + 0xfe):
+                case 0xFE:
                     byte second = _CurrentSession.Reader.ReadByte();
                     //Page 182 Section 1.3.2 TABLE 12
                     switch (second)
                     {
-                        case (byte)'\x0':
+                        case 0x00:
                             arglist();
                             break;
-                        case (byte)'\x0' + (byte)'\x1':
+                        case 0x01:
                             ceq();
                             break;
-                        case (byte)'\x0' + (byte)'\x2':
+                        case 0x02:
                             cgt();
                             break;
-                        case (byte)'\x0' + (byte)'\x3':
+                        case 0x03:
                             cgt_un();
                             break;
-                        case (byte)'\x0' + (byte)'\x4':
+                        case 0x04:
                             clt();
                             break;
-                        case (byte)'\x0' + (byte)'\x5':
+                        case 0x05:
                             clt_un();
                             break;
-                        case (byte)'\x0' + (byte)'\x6':
+                        case 0x06:
                             ldftn();
                             break;
-                        case (byte)'\x0' + (byte)'\x7':
+                        case 0x07:
                             ldvirtftn();
                             break;
-                        case (byte)'\x0' + (byte)'\x9':
+                        case 0x09:
                             ldarg();
                             break;
-                        case (byte)'\x0' + (byte)'\xa':
+                        case 0x0A:
                             ldarga();
                             break;
-                        case (byte)'\x0' + (byte)'\xb':
+                        case 0x0B:
                             starg();
                             break;
-                        case (byte)'\x0' + (byte)'\xc':
+                        case 0x0C:
                             ldloc();
                             break;
-                        case (byte)'\x0' + (byte)'\xd':
+                        case 0x0D:
                             ldloca();
                             break;
-                        case (byte)'\x0' + (byte)'\xe':
+                        case 0x0E:
                             stloc();
                             break;
-                        case (byte)'\x0' + (byte)'\xf':
+                        case 0x0F:
                             localloc();
                             break;
-                        case (byte)'\x0' + (byte)'\x11':
+                        case 0x11:
                             endfilter();
                             break;
-                        case (byte)'\x0' + (byte)'\x12':
+                        case 0x12:
                             unaligned();
                             break;
-                        case (byte)'\x0' + (byte)'\x13':
+                        case 0x13:
                             @volatile();
                             break;
-                        case (byte)'\x0' + (byte)'\x14':
+                        case 0x14:
                             tail();
                             break;
-                        case (byte)'\x0' + (byte)'\x15':
+                        case 0x15:
                             initobj();
                             break;
-                        case (byte)'\x0' + (byte)'\x16':
+                        case 0x16:
                             constrained();
                             break;
-                        case (byte)'\x0' + (byte)'\x17':
+                        case 0x17:
                             cpblk();
                             break;
-                        case (byte)'\x0' + (byte)'\x18':
+                        case 0x18:
                             initblk();
                             break;
-                        case (byte)'\x0' + (byte)'\x19':
+                        case 0x19:
                             no();
                             break;
-                        case (byte)'\x0' + (byte)'\x1a':
+                        case 0x1A:
                             rethrow();
                             break;
-                        case (byte)'\x0' + (byte)'\x1c':
+                        case 0x1C:
                             sizeof_();
                             break;
-                        case (byte)'\x0' + (byte)'\x1d':
+                        case 0x1D:
                             refanytype();
                             break;
-                        case (byte)'\x0' + (byte)'\x1e':
+                        case 0x1E:
                             readonly_();
                             break;
                         // Both bytes appear in the message so an unknown extended opcode can be
