@@ -43,7 +43,7 @@ namespace Seltavex.Metadata
         /// Converts this token to a raw IL token
         /// </summary>
         /// <returns>The IL token</returns>
-        public uint ToRawILToken() => (uint)(Value | (0x22 << 24));
+        public uint ToRawILToken() => Value | (uint)TableIndex.AssemblyOS << 24;
         /// <summary>
         /// Converts a raw IL token to a token
         /// </summary>
@@ -54,7 +54,7 @@ namespace Seltavex.Metadata
         {
             // The top byte of a raw token names its table; 0x22 selects AssemblyOS, so any other
             // table byte is rejected here before the row number is taken.
-            if((rawToken & 0xFF000000) != (0x22 << 24))
+            if((rawToken & 0xFF000000) != (uint)TableIndex.AssemblyOS << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

@@ -42,7 +42,7 @@ namespace Seltavex.Metadata
         /// Converts this token to a raw IL token
         /// </summary>
         /// <returns>The IL token</returns>
-        public uint ToRawILToken() => (uint)(Value | (0x25 << 24));
+        public uint ToRawILToken() => Value | (uint)TableIndex.AssemblyRefOS << 24;
         /// <summary>
         /// Converts a raw IL token to a token
         /// </summary>
@@ -52,7 +52,7 @@ namespace Seltavex.Metadata
         public static AssemblyRefOSToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // Table byte 0x25 selects AssemblyRefOS; a token from any other table throws here.
-            if((rawToken & 0xFF000000) != (0x25 << 24))
+            if((rawToken & 0xFF000000) != (uint)TableIndex.AssemblyRefOS << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

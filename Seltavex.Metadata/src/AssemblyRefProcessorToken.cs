@@ -41,7 +41,7 @@ namespace Seltavex.Metadata
         /// Converts this token to a raw IL token
         /// </summary>
         /// <returns>The IL token</returns>
-        public uint ToRawILToken() => (uint)(Value | (0x24 << 24));
+        public uint ToRawILToken() => Value | (uint)TableIndex.AssemblyRefProcessor << 24;
         /// <summary>
         /// Converts a raw IL token to a token
         /// </summary>
@@ -51,7 +51,7 @@ namespace Seltavex.Metadata
         public static AssemblyRefProcessorToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // Table byte 0x24 selects AssemblyRefProcessor; any other top byte throws.
-            if((rawToken & 0xFF000000) != (0x24 << 24))
+            if((rawToken & 0xFF000000) != (uint)TableIndex.AssemblyRefProcessor << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

@@ -86,7 +86,7 @@ namespace Seltavex.Metadata
         /// Converts this token to a raw IL token
         /// </summary>
         /// <returns>The IL token</returns>
-        public uint ToRawILToken() => (uint)(Value | (0x23 << 24));
+        public uint ToRawILToken() => Value | (uint)TableIndex.AssemblyRef << 24;
         /// <summary>
         /// Converts a raw IL token to a token
         /// </summary>
@@ -97,7 +97,7 @@ namespace Seltavex.Metadata
         {
             // Table byte 0x23 selects AssemblyRef; a token for any other table throws rather than
             // being reinterpreted.
-            if((rawToken & 0xFF000000) != (0x23 << 24))
+            if((rawToken & 0xFF000000) != (uint)TableIndex.AssemblyRef << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

@@ -50,7 +50,7 @@ namespace Seltavex.Metadata
 		{
 			// Adds the Assembly table byte into the top 8 bits. Value must fit in 24 bits or it
 			// corrupts that byte, e.g. row 1 gives 0x20000001.
-			return this.Value | ((uint)0x20000000);
+			return this.Value | (uint)TableIndex.Assembly << 24;
 		}
 
 		[ExcludeFromCodeCoverage]
@@ -58,7 +58,7 @@ namespace Seltavex.Metadata
 		{
 			// Only the top byte names the table, so any other table's token is rejected before the
 			// low 24 row bits are kept.
-			if ((rawToken & 0xFF000000u) != 0x20000000u)
+			if ((rawToken & 0xFF000000u) != (uint)TableIndex.Assembly << 24)
 			{
 				throw new InvalidOperationException("The token is not of the right type");
 			}

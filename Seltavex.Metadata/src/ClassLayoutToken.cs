@@ -54,9 +54,7 @@ namespace Seltavex.Metadata
             // Only the top byte is compared, so any row index passes.
             if ((rawToken & 0xFF000000) != (uint)(TableIndex.ClassLayout) << 24)
                 throw new InvalidOperationException("The token is not of the right type");
-            // The shift binds before the mask, giving a mask of 0x00FFFFFF that keeps the 24-bit
-            // row index.
-            return new ClassLayoutToken(skimmer, rawToken & uint.MaxValue >> 8);
+            return new ClassLayoutToken(skimmer, rawToken & 0xFFFFFF);
         }
         /// <summary>
         /// Gets the hashcode for the token.

@@ -69,9 +69,7 @@ namespace Seltavex.Metadata
             // Only the top byte is compared, so any row index, including 0, passes this check.
             if ((rawToken & 0xFF000000) != (uint)(TableIndex.DeclSecurity) << 24)
                 throw new InvalidOperationException("The token is not of the right type");
-            // The shift binds tighter than the mask, so the mask is 0x00FFFFFF and only the low 24
-            // bits are kept.
-            return new DeclSecurityToken(skimmer, rawToken & uint.MaxValue >> 8);
+            return new DeclSecurityToken(skimmer, rawToken & 0xFFFFFF);
         }
         /// <summary>
         /// Gets the hashcode for the token.

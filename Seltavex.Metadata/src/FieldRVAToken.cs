@@ -31,7 +31,7 @@ namespace Seltavex.Metadata
 		{
 			// Adds the FieldRVA table byte into the top 8 bits. Value must fit in 24 bits or it
 			// corrupts that byte, e.g. row 3 gives 0x1D000003.
-			return this.Value | ((uint)0x1D000000);
+			return this.Value | (uint)TableIndex.FieldRVA << 24;
 		}
 
 		[ExcludeFromCodeCoverage]
@@ -39,7 +39,7 @@ namespace Seltavex.Metadata
 		{
 			// Only the top byte names the table, so any other table's token is rejected before the
 			// low 24 row bits are kept.
-			if ((rawToken & 0xFF000000u) != 0x1D000000u)
+			if ((rawToken & 0xFF000000u) != (uint)TableIndex.FieldRVA << 24)
 			{
 				throw new InvalidOperationException("The token is not of the right type");
 			}

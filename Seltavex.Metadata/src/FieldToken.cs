@@ -52,7 +52,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// Converts this to a raw IL token value.
         /// </summary>
-        public uint ToRawILToken() => Value | (0x4 << 3 * 8);
+        public uint ToRawILToken() => Value | (uint)TableIndex.Field << 24;
 
         /// <summary>
         /// Converts a raw IL token to a <see cref="FieldToken" />
@@ -62,7 +62,7 @@ namespace Seltavex.Metadata
         {
             // The top byte holds the table number and must be 0x04. The low three bytes are the
             // row.
-            if (((rawToken) & (0xFF << 3 * 8)) != (0x4 << 3 * 8))
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.Field << 24)
                 throw new InvalidOperationException("The token is not of the right type");
 
             // Only 24 bits are kept, so a row above 0xFFFFFF cannot round-trip through a raw

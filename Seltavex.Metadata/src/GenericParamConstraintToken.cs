@@ -49,12 +49,12 @@ namespace Seltavex.Metadata
         /// The top byte 0x2C names the GenericParamConstraint table, and Value must fit in 24 bits
         /// to survive the OR.
         /// </summary>
-        public uint ToRawILToken() => Value | 0x2C000000;
+        public uint ToRawILToken() => Value | (uint)TableIndex.GenericParamConstraint << 24;
 
         public static GenericParamConstraintToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // Rejects tokens for any other table. Any 24-bit row number, including 0, is accepted.
-            if ((rawToken & 0xff000000) != 0x2C000000)
+            if ((rawToken & 0xff000000) != (uint)TableIndex.GenericParamConstraint << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new GenericParamConstraintToken(skimmer, rawToken & 0xffffff);
         }

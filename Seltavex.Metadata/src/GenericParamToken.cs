@@ -39,12 +39,12 @@ namespace Seltavex.Metadata
         /// The top byte 0x2A names the GenericParam table. Value is assumed to fit in the low 24
         /// bits, or it would spill into the table byte.
         /// </summary>
-        public uint ToRawILToken() => Value | 0x2A000000;
+        public uint ToRawILToken() => Value | (uint)TableIndex.GenericParam << 24;
 
         public static GenericParamToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // Only the table byte is checked, so row 0 and any 24-bit row number pass.
-            if ((rawToken & 0xff000000) != 0x2A000000)
+            if ((rawToken & 0xff000000) != (uint)TableIndex.GenericParam << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new GenericParamToken(skimmer, rawToken & 0xffffff);
         }

@@ -29,7 +29,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// Converts this to a raw IL token value.
         /// </summary>
-        public uint ToRawILToken() => Value | (0x9 << 3 * 8);
+        public uint ToRawILToken() => Value | (uint)TableIndex.InterfaceImpl << 24;
 
         /// <summary>
         /// Converts a raw IL token to a <see cref="InterfaceImplToken" />
@@ -38,7 +38,7 @@ namespace Seltavex.Metadata
         public static InterfaceImplToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // The top byte must be 0x09, and the row is taken from the low 24 bits.
-            if (((rawToken) & (0xFF << 3 * 8)) != (0x9 << 3 * 8))
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.InterfaceImpl << 24)
                 throw new InvalidOperationException("The token is not of the right type");
 
             return new InterfaceImplToken(skimmer, (rawToken) & 0xFFFFFF);

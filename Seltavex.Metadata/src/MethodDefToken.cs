@@ -71,7 +71,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// Converts this to a raw IL token value.
         /// </summary>
-        public uint ToRawILToken() => Value | (0x6 << 3 * 8);
+        public uint ToRawILToken() => Value | (uint)TableIndex.MethodDef << 24;
 
         /// <summary>
         /// Converts a raw IL token to a <see cref="MethodDefToken" />
@@ -80,7 +80,7 @@ namespace Seltavex.Metadata
         public static MethodDefToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // The top byte must be 0x06, or the token names a different table.
-            if (((rawToken) & (0xFF << 3 * 8)) != (0x6 << 3 * 8))
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.MethodDef << 24)
                 throw new InvalidOperationException("The token is not of the right type");
 
             // The row is the low 24 bits, and the table byte is dropped.

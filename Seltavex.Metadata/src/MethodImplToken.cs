@@ -52,7 +52,7 @@ namespace Seltavex.Metadata
         {
             // The high byte 0x19 tags the MethodImpl table, so Value must stay within 24 bits. For
             // example, row 2 becomes 0x19000002.
-            return Value | 0x19000000;
+            return Value | (uint)TableIndex.MethodImpl << 24;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Seltavex.Metadata
         {
             // The table tag must match exactly. The row number is the low 24 bits of the raw
             // token.
-            if ((rawToken & 0xFF000000U) != 0x19000000U)
+            if ((rawToken & 0xFF000000U) != (uint)TableIndex.MethodImpl << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new MethodImplToken(skimmer, rawToken & 0x00FFFFFFU);
         }

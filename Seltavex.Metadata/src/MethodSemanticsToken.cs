@@ -54,7 +54,7 @@ namespace Seltavex.Metadata
         {
             // The high byte 0x18 tags the MethodSemantics table; Value must fit in the low 24 bits
             // or it will corrupt the tag. For example, row 5 becomes 0x18000005.
-            return Value | 0x18000000;
+            return Value | (uint)TableIndex.MethodSemantics << 24;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Seltavex.Metadata
         {
             // Any other table tag in the high byte is rejected. Only the low 24 bits are kept as
             // the row number, so 0x18000003 gives row 3.
-            if ((rawToken & 0xFF000000U) != 0x18000000U)
+            if ((rawToken & 0xFF000000U) != (uint)TableIndex.MethodSemantics << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new MethodSemanticsToken(skimmer, rawToken & 0x00FFFFFFU);
         }

@@ -48,12 +48,12 @@ namespace Seltavex.Metadata
         /// <summary>
         /// The top byte 0x2B names the MethodSpec table, and Value fills the low 24 bits.
         /// </summary>
-        public uint ToRawILToken() => Value | 0x2B000000;
+        public uint ToRawILToken() => Value | (uint)TableIndex.MethodSpec << 24;
 
         public static MethodSpecToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // Only the table byte is checked; the row number is not range-checked here.
-            if ((rawToken & 0xff000000) != 0x2B000000)
+            if ((rawToken & 0xff000000) != (uint)TableIndex.MethodSpec << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new MethodSpecToken(skimmer, rawToken & 0xffffff);
         }

@@ -93,7 +93,7 @@ namespace Seltavex.Metadata
         public uint ToRawILToken()
         {
             // The high byte 0x1A tags the ModuleRef table. Row 1 gives 0x1A000001.
-            return Value | 0x1A000000;
+            return Value | (uint)TableIndex.ModuleRef << 24;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Seltavex.Metadata
         public static ModuleRefToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // The high byte must be 0x1A, and the low 24 bits become the row number.
-            if ((rawToken & 0xFF000000U) != 0x1A000000U)
+            if ((rawToken & 0xFF000000U) != (uint)TableIndex.ModuleRef << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new ModuleRefToken(skimmer, rawToken & 0x00FFFFFFU);
         }

@@ -79,7 +79,7 @@ namespace Seltavex.Metadata
         {
             // The Module table number is 0x00, so the top byte stays zero and the raw token equals
             // Value. For example, row 1 gives 0x00000001.
-            return Value | (0x00u << 24);
+            return Value | (uint)TableIndex.Module << 24;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Seltavex.Metadata
         {
             // Any nonzero top byte names another table and is refused. The low 24 bits are the
             // row. For example, 0x00000001 gives row 1, and 0x01000001 throws.
-            if ((rawToken & 0xFF000000) != 0)
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.Module << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

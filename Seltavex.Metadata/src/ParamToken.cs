@@ -43,7 +43,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// Converts this to a raw IL token value.
         /// </summary>
-        public uint ToRawILToken() => Value | (0x8 << 3 * 8);
+        public uint ToRawILToken() => Value | (uint)TableIndex.Param << 24;
 
         /// <summary>
         /// Converts a raw IL token to a <see cref="ParamToken" />
@@ -52,7 +52,7 @@ namespace Seltavex.Metadata
         public static ParamToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // The top byte must be 0x08, and the row is taken from the low 24 bits.
-            if (((rawToken) & (0xFF << 3 * 8)) != (0x8 << 3 * 8))
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.Param << 24)
                 throw new InvalidOperationException("The token is not of the right type");
 
             return new ParamToken(skimmer, (rawToken) & 0xFFFFFF);

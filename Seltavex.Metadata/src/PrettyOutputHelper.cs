@@ -94,35 +94,35 @@ namespace Seltavex.Metadata
 					return $"\"{new UserStringToken(_Skimmer, rid).ToString().Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t")}\"";
 
 				// TypeDef
-				case 0x02:
+				case (uint)TableIndex.TypeDef:
 					return GetNameFor(new TypeDefToken(_Skimmer, rid));
 
 				// TypeRef
-				case 0x01:
+				case (uint)TableIndex.TypeRef:
 					return GetNameFor(new TypeRefToken(_Skimmer, rid));
 
 				// TypeSpec
-				case 0x1b:
+				case (uint)TableIndex.TypeSpec:
 					return GetNameFor(new TypeSpecToken(_Skimmer, rid));
 
 				// Field
-				case 0x04:
+				case (uint)TableIndex.Field:
 					return GetNameFor(new FieldToken(_Skimmer, rid));
 
 				// MethodDef
-				case 0x06:
+				case (uint)TableIndex.MethodDef:
 					return GetNameFor(new MethodDefToken(_Skimmer, rid));
 
 				// MemberRef
-				case 0x0a:
+				case (uint)TableIndex.MemberRef:
 					return GetNameFor(new MemberRefToken(_Skimmer, rid));
 
 				// MethodSpec
-				case 0x2b:
+				case (uint)TableIndex.MethodSpec:
 					return GetNameFor(new MethodSpecToken(_Skimmer, rid));
 				
 				// StandaloneSig
-				case 0x11:
+				case (uint)TableIndex.StandAloneSig:
 					return GetNameFor(new StandAloneSigToken(_Skimmer, rid));
 
 				default:

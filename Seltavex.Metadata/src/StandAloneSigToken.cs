@@ -68,9 +68,7 @@ namespace Seltavex.Metadata
             // Only the top byte is compared, so any row index passes.
             if ((rawToken & 0xFF000000) != (uint)(TableIndex.StandAloneSig) << 24)
                 throw new InvalidOperationException("The token is not of the right type");
-            // The shift binds before the mask, giving a mask of 0x00FFFFFF that keeps the 24-bit
-            // row index.
-            return new StandAloneSigToken(skimmer, rawToken & uint.MaxValue >> 8);
+            return new StandAloneSigToken(skimmer, rawToken & 0xFFFFFF);
         }
         /// <summary>
         /// Gets the hashcode for the token.

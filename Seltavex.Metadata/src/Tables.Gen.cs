@@ -34,12 +34,12 @@ namespace Seltavex.Metadata
 
 		public uint ToRawILToken()
 		{
-			return this.Value | 0x15000000;
+			return this.Value | (uint)TableIndex.PropertyMap << 24;
 		}
 		
 		public static PropertyMapToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
 		{
-			if ((rawToken & 0xFF000000) != 0x15000000)
+			if ((rawToken & 0xFF000000) != (uint)TableIndex.PropertyMap << 24)
 				throw new System.InvalidOperationException("The token is not of the right type");
 
 			return new PropertyMapToken(skimmer, rawToken & 0x00FFFFFF);
@@ -153,12 +153,12 @@ namespace Seltavex.Metadata
 
 		public uint ToRawILToken()
 		{
-			return this.Value | 0x17000000;
+			return this.Value | (uint)TableIndex.Property << 24;
 		}
 		
 		public static PropertyToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
 		{
-			if ((rawToken & 0xFF000000) != 0x17000000)
+			if ((rawToken & 0xFF000000) != (uint)TableIndex.Property << 24)
 				throw new System.InvalidOperationException("The token is not of the right type");
 
 			return new PropertyToken(skimmer, rawToken & 0x00FFFFFF);
@@ -240,12 +240,12 @@ namespace Seltavex.Metadata
 
 		public uint ToRawILToken()
 		{
-			return this.Value | 0x12000000;
+			return this.Value | (uint)TableIndex.EventMap << 24;
 		}
 		
 		public static EventMapToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
 		{
-			if ((rawToken & 0xFF000000) != 0x12000000)
+			if ((rawToken & 0xFF000000) != (uint)TableIndex.EventMap << 24)
 				throw new System.InvalidOperationException("The token is not of the right type");
 
 			return new EventMapToken(skimmer, rawToken & 0x00FFFFFF);
@@ -329,12 +329,12 @@ namespace Seltavex.Metadata
 
 		public uint ToRawILToken()
 		{
-			return this.Value | 0x14000000;
+			return this.Value | (uint)TableIndex.Event << 24;
 		}
 		
 		public static EventToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
 		{
-			if ((rawToken & 0xFF000000) != 0x14000000)
+			if ((rawToken & 0xFF000000) != (uint)TableIndex.Event << 24)
 				throw new System.InvalidOperationException("The token is not of the right type");
 
 			return new EventToken(skimmer, rawToken & 0x00FFFFFF);

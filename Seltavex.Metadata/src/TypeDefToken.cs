@@ -123,7 +123,7 @@ namespace Seltavex.Metadata
         {
             // The TypeDef table number 0x02 goes in the top byte. For example, row 2 gives
             // 0x02000002.
-            return Value | (0x02u << 24);
+            return Value | (uint)TableIndex.TypeDef << 24;
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Seltavex.Metadata
             // The top byte must be exactly 0x02, or the token names another table and this throws.
             // The low 24 bits are the row. For example, 0x02000002 gives row 2, and 0x01000002
             // throws.
-            if ((rawToken & 0xFF000000) != (0x02ul << 24))
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.TypeDef << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

@@ -108,7 +108,7 @@ namespace Seltavex.Metadata
         {
             // The TypeRef table number 0x01 goes in the top byte. For example, row 3 gives
             // 0x01000003.
-            return Value | (0x01u << 24);
+            return Value | (uint)TableIndex.TypeRef << 24;
         }
 
         /// <summary>
@@ -121,9 +121,8 @@ namespace Seltavex.Metadata
         public static TypeRefToken FromRawILToken(MDSkimmer skimmer, uint rawToken)
         {
             // The top byte has to be exactly 0x01; anything else names another table and throws.
-            // The uint side widens to ulong for the comparison, which changes no result. For
-            // example, 0x01000003 gives row 3.
-            if ((rawToken & 0xFF000000) != (0x01ul << 24))
+            // For example, 0x01000003 gives row 3.
+            if ((rawToken & 0xFF000000) != (uint)TableIndex.TypeRef << 24)
             {
                 throw new InvalidOperationException("The token is not of the right type");
             }

@@ -89,7 +89,7 @@ namespace Seltavex.Metadata
         public uint ToRawILToken()
         {
             // The high byte 0x1B tags the TypeSpec table. Row 4 gives 0x1B000004.
-            return Value | 0x1b000000;
+            return Value | (uint)TableIndex.TypeSpec << 24;
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Seltavex.Metadata
         {
             // Only tokens tagged 0x1B are accepted, and the low 24 bits are taken as the row
             // number.
-            if ((rawToken & 0xFF000000U) != 0x1b000000U)
+            if ((rawToken & 0xFF000000U) != (uint)TableIndex.TypeSpec << 24)
                 throw new InvalidOperationException("The token is not of the right type");
             return new TypeSpecToken(skimmer, rawToken & 0x00FFFFFFU);
         }

@@ -38,13 +38,13 @@ namespace Seltavex.Metadata {
         public uint ToRawILToken() {
             // The top byte 0x26 marks the File table; the low 24 bits hold the row number, so row
             // 3 becomes 0x26000003. Values above 0x00FFFFFF would spill into the table byte.
-            return this.Value | 0x26000000;
+            return this.Value | (uint)TableIndex.File << 24;
         }
 
         public static FileToken FromRawILToken(MDSkimmer skimmer, uint rawToken) {
             // Rejects any token whose table byte is not 0x26, so a token from another table never
             // becomes a FileToken.
-            if ((rawToken & 0xff000000) != 0x26000000) {
+            if ((rawToken & 0xff000000) != (uint)TableIndex.File << 24) {
                 throw new InvalidOperationException("The token is not of the right type");
             }
             return new FileToken(skimmer, rawToken & 0x00ffffff);
@@ -173,12 +173,12 @@ namespace Seltavex.Metadata {
 
         public uint ToRawILToken() {
             // Row 5 becomes 0x27000005.
-            return this.Value | 0x27000000;
+            return this.Value | (uint)TableIndex.ExportedType << 24;
         }
 
         public static ExportedTypeToken FromRawILToken(MDSkimmer skimmer, uint rawToken) {
             // Only table byte 0x27 is accepted; the remaining 24 bits become the row number.
-            if ((rawToken & 0xff000000) != 0x27000000) {
+            if ((rawToken & 0xff000000) != (uint)TableIndex.ExportedType << 24) {
                 throw new InvalidOperationException("The token is not of the right type");
             }
             return new ExportedTypeToken(skimmer, rawToken & 0x00ffffff);
@@ -279,11 +279,11 @@ namespace Seltavex.Metadata {
 
         public uint ToRawILToken() {
             // Row 1 becomes 0x28000001.
-            return this.Value | 0x28000000;
+            return this.Value | (uint)TableIndex.ManifestResource << 24;
         }
 
         public static ManifestResourceToken FromRawILToken(MDSkimmer skimmer, uint rawToken) {
-            if ((rawToken & 0xff000000) != 0x28000000) {
+            if ((rawToken & 0xff000000) != (uint)TableIndex.ManifestResource << 24) {
                 throw new InvalidOperationException("The token is not of the right type");
             }
             return new ManifestResourceToken(skimmer, rawToken & 0x00ffffff);
@@ -373,11 +373,11 @@ namespace Seltavex.Metadata {
 
         public uint ToRawILToken() {
             // Row 4 becomes 0x29000004.
-            return this.Value | 0x29000000;
+            return this.Value | (uint)TableIndex.NestedClass << 24;
         }
 
         public static NestedClassToken FromRawILToken(MDSkimmer skimmer, uint rawToken) {
-            if ((rawToken & 0xff000000) != 0x29000000) {
+            if ((rawToken & 0xff000000) != (uint)TableIndex.NestedClass << 24) {
                 throw new InvalidOperationException("The token is not of the right type");
             }
             return new NestedClassToken(skimmer, rawToken & 0x00ffffff);
