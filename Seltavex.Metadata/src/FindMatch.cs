@@ -62,7 +62,7 @@ namespace Seltavex.Metadata
 				hash = hash * 31 + (Column?.GetHashCode() ?? 0);
 				hash = hash * 31 + _TokenValue.GetHashCode();
 				hash = hash * 31 + (Instruction?.GetHashCode() ?? 0);
-				return (int)hash;
+				return hash;
 			}
 		}
 

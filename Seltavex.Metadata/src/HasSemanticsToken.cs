@@ -38,7 +38,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// The effective token value.
         /// </summary>
-        public uint Value => (uint)(RawValue >> 1);
+        public uint Value => RawValue >> 1;
 
         /// <inheritdoc />
         public override int GetHashCode()

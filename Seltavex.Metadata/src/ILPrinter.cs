@@ -458,7 +458,7 @@ namespace Seltavex.Metadata
                         }
                         else
                         {
-                            kind = (uint)_CurrentSession.Reader.ReadUInt16();
+                            kind = _CurrentSession.Reader.ReadUInt16();
                             tryOffset =  _CurrentSession.Reader.ReadUInt16();
                             tryLength =  _CurrentSession.Reader.ReadByte();
                             handlerOffset = _CurrentSession.Reader.ReadUInt16();

@@ -3408,7 +3408,7 @@ public class MDSkimmer : IDisposable
             if (_CliHeader.VTableFixups.Rva != 0) {
                 // Integer division drops any trailing partial entry. A size smaller than one entry
                 // gives 0, and nothing is read.
-                var fixupCount = (long)_CliHeader.VTableFixups.Size / Marshal.SizeOf<VTableFixup>();
+                var fixupCount = _CliHeader.VTableFixups.Size / Marshal.SizeOf<VTableFixup>();
                 if (fixupCount > 0) {
                     using (var accessor = Explorer.GetAccessorAtRVA(_CliHeader.VTableFixups.Rva, _CliHeader.VTableFixups.Size)) {
                         var fixups = new VTableFixup[fixupCount];
@@ -3491,7 +3491,7 @@ public class MDSkimmer : IDisposable
             // Without a #~ stream, the token widths, row counts and table offset keep their
             // defaults. GetRowCount then returns 0 for every table, so every enumeration is empty.
             if (_HasMetadata) {
-                _MetadataAccessor.Read((long)_MetadataStream.Offset, out _MDStreamHeader);
+                _MetadataAccessor.Read(_MetadataStream.Offset, out _MDStreamHeader);
                 // Build up token sizes
                 StringTokenSize = (_MDStreamHeader.HeapSizes & 1) == 1 ? 4u : 2u;
                 GuidTokenSize = (_MDStreamHeader.HeapSizes & 2) == 2 ? 4u : 2u;

@@ -39,7 +39,7 @@ namespace Seltavex.Metadata
         /// <summary>
         /// The effective token value.
         /// </summary>
-        public uint Value => (uint)(RawValue >> 3);
+        public uint Value => RawValue >> 3;
 
         /// <inheritdoc />
         public override int GetHashCode()

@@ -292,7 +292,7 @@ namespace Seltavex.Metadata
                             {
                                 // Sanity check against the file length before allocating, so a
                                 // corrupt count cannot force a huge array allocation.
-                                if ((ulong)exportDirectory.NumberOfFunctions * sizeof(uint) > (ulong)this.FileExplorer.ByteLength)
+                                if ((ulong)exportDirectory.NumberOfFunctions * sizeof(uint) > this.FileExplorer.ByteLength)
                                 {
                                     throw new InvalidOperationException($"The export function count {exportDirectory.NumberOfFunctions} exceeds the file size.");
                                 }
@@ -308,7 +308,7 @@ namespace Seltavex.Metadata
 
                                 if (exportDirectory.NumberOfNames > 0)
                                 {
-                                    if ((ulong)exportDirectory.NumberOfNames * sizeof(uint) > (ulong)this.FileExplorer.ByteLength)
+                                    if ((ulong)exportDirectory.NumberOfNames * sizeof(uint) > this.FileExplorer.ByteLength)
                                     {
                                         throw new InvalidOperationException($"The export name count {exportDirectory.NumberOfNames} exceeds the file size.");
                                     }
@@ -505,7 +505,7 @@ namespace Seltavex.Metadata
                                                         // A SizeOfData smaller than the header, or a name
                                                         // longer than the file, is rejected before the
                                                         // allocation.
-                                                        if (nameLength < 0 || (ulong)nameLength > (ulong)this.FileExplorer.ByteLength)
+                                                        if (nameLength < 0 || (ulong)nameLength > this.FileExplorer.ByteLength)
                                                         {
                                                             throw new InvalidOperationException($"Invalid debug data size: {dbgDir.SizeOfData}");
                                                         }
@@ -523,7 +523,7 @@ namespace Seltavex.Metadata
                                                         debugPDBData.Read(0, out CV_INFO_PDB70 pdb70);
                                                         var debugPDBHeaderSize = Marshal.SizeOf(pdb70);
                                                         var nameLength = dbgDir.SizeOfData - debugPDBHeaderSize;
-                                                        if (nameLength < 0 || (ulong)nameLength > (ulong)this.FileExplorer.ByteLength)
+                                                        if (nameLength < 0 || (ulong)nameLength > this.FileExplorer.ByteLength)
                                                         {
                                                             throw new InvalidOperationException($"Invalid debug data size: {dbgDir.SizeOfData}");
                                                         }
@@ -644,8 +644,8 @@ namespace Seltavex.Metadata
                         (int)Value.ProductVersionRevision
                     );
                     // Only the flag bits that FileFlagsMask marks as valid are kept.
-                    var flags = (VersionFileFlags)((uint)Value.FileFlags & (uint)Value.FileFlagsMask);
-                    currentOffset = (uint)(currentOffset + wValueLength).Pad4ByteAlign();
+                    var flags = (VersionFileFlags)(Value.FileFlags & Value.FileFlagsMask);
+                    currentOffset = (currentOffset + wValueLength).Pad4ByteAlign();
 
                     var remainingBytes = (long)length - currentOffset;
                     var stringPairs = new List<Tuple<string, string>>();
@@ -697,7 +697,7 @@ namespace Seltavex.Metadata
 
                                     // Each entry's length covers its key and value, so stepping by
                                     // it and aligning to 4 lands on the next entry.
-                                    childOffset = (uint)(childOffset + strTableEntryLength).Pad4ByteAlign();
+                                    childOffset = (childOffset + strTableEntryLength).Pad4ByteAlign();
                                     stfiRemainingBytes = (long)(stfiStartOff + stfiLength) - childOffset;
                                 }
 
@@ -709,7 +709,7 @@ namespace Seltavex.Metadata
 
                         // A child of length 0 ends the block, as stepping by it would never move on.
                         if (childLength == 0) break;
-                        currentOffset = (uint)(currentOffset + childLength).Pad4ByteAlign();
+                        currentOffset = (currentOffset + childLength).Pad4ByteAlign();
                         remainingBytes = (long)length - currentOffset; // This byte length value is not PAD4 aligned so we're fine to bypass the remaining padding
                     }
 

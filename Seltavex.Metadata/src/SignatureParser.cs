@@ -325,7 +325,7 @@ namespace Seltavex.Metadata
         private static TypeDefOrRefToken DecodeTypeDefOrRefOrSpec(MDSkimmer skimmer, Stream blob)
         {
             // These sigs get compressed in an interesting way: a 2-bit tag and a 30bit id (rid or offset)
-            var compressedToken = (uint)blob.ReadUnsigned();
+            var compressedToken = blob.ReadUnsigned();
 
             return new TypeDefOrRefToken(skimmer, compressedToken);
         }
