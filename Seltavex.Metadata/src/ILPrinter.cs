@@ -1287,26 +1287,26 @@ namespace Seltavex.Metadata
         /// </summary>
         private void Int32Operand(string instruction)
         {
-            int target = _CurrentSession.Reader.ReadInt32();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            int operand = _CurrentSession.Reader.ReadInt32();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         private void Int64Operand(string instruction)
         {
-            long target = _CurrentSession.Reader.ReadInt64();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            long operand = _CurrentSession.Reader.ReadInt64();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         private void UInt16Operand(string instruction)
         {
-            ushort target = _CurrentSession.Reader.ReadUInt16();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            ushort operand = _CurrentSession.Reader.ReadUInt16();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         private void UInt8Operand(string instruction)
         {
-            byte target = _CurrentSession.Reader.ReadByte();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            byte operand = _CurrentSession.Reader.ReadByte();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         /// <summary>
@@ -1315,8 +1315,8 @@ namespace Seltavex.Metadata
         /// </summary>
         private void Int8Operand(string instruction)
         {
-            sbyte target = _CurrentSession.Reader.ReadSByte();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            sbyte operand = _CurrentSession.Reader.ReadSByte();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         /// <summary>
@@ -1325,14 +1325,14 @@ namespace Seltavex.Metadata
         /// </summary>
         private void Float32Operand(string instruction)
         {
-            float target = _CurrentSession.Reader.ReadSingle();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            float operand = _CurrentSession.Reader.ReadSingle();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         private void Float64Operand(string instruction)
         {
-            double target = _CurrentSession.Reader.ReadDouble();
-            _CurrentSession.WriteCurrentDisAsm($"{instruction} {target}");
+            double operand = _CurrentSession.Reader.ReadDouble();
+            _CurrentSession.WriteCurrentDisAsm($"{instruction} {operand}");
         }
 
         /// <summary>
@@ -2268,8 +2268,8 @@ namespace Seltavex.Metadata
         /// </summary>
         private void unaligned()
         {
-            var p = _CurrentSession.Reader.ReadByte();
-            _CurrentSession.WriteCurrentDisAsm("unaligned. " + "0x" + p.ToString("x2"));
+            var alignment = _CurrentSession.Reader.ReadByte();
+            _CurrentSession.WriteCurrentDisAsm("unaligned. 0x" + alignment.ToString("x2"));
         }
 
         private void tail()

@@ -3583,9 +3583,9 @@ public class MDSkimmer : IDisposable
             // The buffer starts at 256 bytes and doubles whenever it fills, so long names cost
             // only a few copies. For example, a 600-byte name grows the buffer 256 to 512 to 1024.
             if (strLength == buffer.Length) {
-                var newBuffer = buffer;
-                buffer = new byte[newBuffer.Length * 2];
-                newBuffer.CopyTo(buffer, 0);
+                var oldBuffer = buffer;
+                buffer = new byte[oldBuffer.Length * 2];
+                oldBuffer.CopyTo(buffer, 0);
             }
             buffer[strLength++] = b;
         }
@@ -3607,11 +3607,11 @@ public class MDSkimmer : IDisposable
             throw new InvalidOperationException($"User string at stream offset {streamOffset} goes beyond the #US heap.");
         // Dropping the low bit removes the trailing flag byte. For example, a length of 11 leaves
         // 10 bytes, which is 5 characters.
-        var charCount = encodedLength & ~1;
+        var byteCount = encodedLength & ~1;
         // An even length means no trailing flag byte is present, so the entry does not have the
         // expected shape.
         if ((encodedLength & ~1) == encodedLength) throw new InvalidOperationException("Found even numbered string length count.");
-        var actualCharCount = charCount / 2;
+        var actualCharCount = byteCount / 2;
         // A length of 1 holds only the flag byte and gives the empty string without reading.
         if (actualCharCount == 0) return "";
         var chars = new char[actualCharCount];

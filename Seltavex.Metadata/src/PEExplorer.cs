@@ -416,11 +416,11 @@ namespace Seltavex.Metadata
                                     else
                                     {
                                         // function is imported by name
-                                        var ordinal = iatSegment.ReadUInt16AtAddress(checked((uint)relFunctionAddress));
-                                        var nameAddress = iatSegment.ReadCStringAtAddress(checked((uint)(relFunctionAddress + 2)));
+                                        var hint = iatSegment.ReadUInt16AtAddress(checked((uint)relFunctionAddress));
+                                        var functionName = iatSegment.ReadCStringAtAddress(checked((uint)(relFunctionAddress + 2)));
 
                                         // Create import entry
-                                        functions.Add(new ImportFunction(nameAddress, ordinal));
+                                        functions.Add(new ImportFunction(functionName, hint));
                                     }
 
                                     // Moves to the next thunk, 4 or 8 bytes on, until a zero thunk
@@ -608,9 +608,8 @@ namespace Seltavex.Metadata
                 var length = ((uint)FileExplorer.UnderlyingArray[offset + 0]) | ((uint)FileExplorer.UnderlyingArray[offset + 1] << 8);
                 using (var verInfoSegment = GetAccessorAtOffset(offset, length))
                 {
-                    // The word at offset 2 is the header's value length (wValueLength); it is held
-                    // in a variable named codepage and used as wValueLength below.
-                    var codepage = verInfoSegment.ReadUInt16(2);
+                    // The word at offset 2 is the header's value length (wValueLength).
+                    var wValueLength = verInfoSegment.ReadUInt16(2);
                     var wType = verInfoSegment.ReadUInt16(4);
 
                     uint currentOffset = 6;
@@ -623,7 +622,6 @@ namespace Seltavex.Metadata
                     // Fields after the key are aligned to 4 bytes relative to the start of the
                     // block.
                     currentOffset = currentOffset.Pad4ByteAlign();
-                    var wValueLength = codepage;
                     // The fixed file info must be exactly the size of VS_FIXEDFILEINFO; any other
                     // length is rejected rather than misread.
                     if (wValueLength != Marshal.SizeOf<Structs.VS_FIXEDFILEINFO>())

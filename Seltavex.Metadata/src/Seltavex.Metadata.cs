@@ -590,21 +590,21 @@ namespace Seltavex.Metadata
             {
                 // The low two bits of the first byte choose the header format; any other value
                 // leaves the tiny defaults with zero code size.
-                var final = reader.ReadByte();
-                var headerKind = final & 0b0000_0011;
+                var firstByte = reader.ReadByte();
+                var headerKind = firstByte & 0b0000_0011;
                 switch (headerKind)
                 {
                     case 0b10: //Tiny header
                         // A tiny header keeps the code size in the upper six bits, e.g. 0x1A gives
                         // 6 bytes, and the code starts one byte in.
-                        CodeSizeBytes = (uint)(final >> 2);
+                        CodeSizeBytes = (uint)(firstByte >> 2);
                         break;
                     case 0b11: //Fat header
                         HasFatHeader = true;
                         var secondByte = reader.ReadByte();
                         // Fat flags are the 12 bits made from the first byte and the low nibble of
                         // the second byte; the size in 4-byte units is the high nibble.
-                        ushort flags = (ushort)(final + ((secondByte & 0x0f) << 8));
+                        ushort flags = (ushort)(firstByte + ((secondByte & 0x0f) << 8));
                         HasMoreSections = (flags & 8) != 0;
                         InitLocals = (flags & 0x10) != 0;
                         uint headerSize = (uint)(secondByte >> 4);

@@ -240,12 +240,12 @@ namespace Seltavex.Metadata
             using var blob = new MemoryStream(token.GetBlob());
             try
             {
-                var sigType = DecodeMethodSig(skimmer, blob, isRef);
+                var methodSig = DecodeMethodSig(skimmer, blob, isRef);
 
                 if (blob.Position != blob.Length)
                     throw new InvalidOperationException("Signature decoding did not consume the entire signature.");
 
-                return sigType;
+                return methodSig;
             }
             catch (Exception ex)
             {

@@ -106,9 +106,9 @@ namespace Seltavex.Metadata
 		{
 			var nextToken = RowToken + 1;
 
-			var table = RowToken.Skimmer.GetRowCount(TableIndex.PropertyMap);
+			var rowCount = RowToken.Skimmer.GetRowCount(TableIndex.PropertyMap);
 
-			var propertyListStopToken = nextToken.Value <= table
+			var propertyListStopToken = nextToken.Value <= rowCount
 				? nextToken.GetRow().PropertyListStart - 1
 				: new PropertyToken(RowToken.Skimmer, RowToken.Skimmer.GetRowCount(TableIndex.Property));
 

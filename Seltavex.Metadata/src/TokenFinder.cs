@@ -1811,9 +1811,9 @@ namespace Seltavex.Metadata
         /// </summary>
         private IEnumerable<FindMatch> FindTokenInSig(TypeDefOrRefToken token)
         {
-            if (_TokenInSigLookup.Value.TryGetValue(token, out var il))
+            if (_TokenInSigLookup.Value.TryGetValue(token, out var matches))
             {
-                foreach (var item in il)
+                foreach (var item in matches)
                 {
                     yield return item;
                 }
