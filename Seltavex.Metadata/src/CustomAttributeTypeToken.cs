@@ -57,7 +57,7 @@ namespace Seltavex.Metadata
         public override string ToString()
         {
             // Any tag other than 2 or 3 leaves the kind null, and ToString then throws.
-            var kind = (string)null;
+            string kind = null;
             if (IsMethodDefToken)
                 kind = "MethodDef";
             if (IsMemberRefToken)

@@ -475,18 +475,18 @@ namespace Seltavex.Metadata
                         // Kind 0 is a typed catch whose param is a type token, 1 is a filter whose
                         // param is the filter code offset, 2 is finally and 4 is fault. Any other
                         // value stops the report.
-                        switch (kind)
+                        switch ((EHKind)kind)
                         {
-                            case 0:
+                            case EHKind.Catch:
                                 _CurrentSession.AddCatchRegion(handlerOffset, handlerLength, _Pretty.GetNameForRawToken(param));
                                 break;
-                            case 1:
+                            case EHKind.Filter:
                                 _CurrentSession.AddFilterRegion(handlerOffset, handlerLength, param);
                                 break;
-                            case 2:
+                            case EHKind.Finally:
                                 _CurrentSession.AddFinallyRegion(handlerOffset, handlerLength);
                                 break;
-                            case 4:
+                            case EHKind.Fault:
                                 _CurrentSession.AddFaultRegion(handlerOffset, handlerLength);
                                 break;
                             default:

@@ -66,7 +66,7 @@ namespace Seltavex.Metadata
         {
             // The kind stays null only for tag 3, and then ToString throws instead of returning
             // text.
-            var kind = (string)null;
+            string kind = null;
             if (IsFileToken)
                 kind = "File";
             if (IsAssemblyRefToken)

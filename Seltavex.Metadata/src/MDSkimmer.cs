@@ -3358,12 +3358,11 @@ public class MDSkimmer : IDisposable
             // We decide whether or not we have a MSIL or X86 assembly here.
             switch (Explorer.MachineType) {
                 case MachineType.I386: // x86
-                    var required32BitMask = CorFlags.Requires32Bit;
                     // Prefer32Bit is tested before Required32Bit. An image with both flags set is
                     // reported as MSIL, not X86.
                     if ((CorFlags & CorFlags.Prefers32Bit) != 0) {
                         Architecture = ManagedArchitecture.MSIL;
-                    } else if ((CorFlags & required32BitMask) != 0) {
+                    } else if ((CorFlags & CorFlags.Requires32Bit) != 0) {
                         Architecture = ManagedArchitecture.X86;
                     } else {
                         Architecture = ManagedArchitecture.MSIL;
@@ -3437,7 +3436,7 @@ public class MDSkimmer : IDisposable
             uint offset = 16 + versionLength.Pad4ByteAlign();
 
             // t.Flags
-            offset += 2;
+            offset += sizeof(UInt16);
 
             // t.StreamCount
             var streamCount = _MetadataAccessor.ReadUInt16(offset);
@@ -3504,7 +3503,7 @@ public class MDSkimmer : IDisposable
                     var tbl = (TableIndex)(byte)t;
                     if (HasTable(tbl)) {
                         _MDTableRowCounts[t] = _MetadataAccessor.ReadUInt32(offsetMDTables);
-                        offsetMDTables += 4;
+                        offsetMDTables += sizeof(UInt32);
                     }
                 }
                 // Table rows start right after the last row count. ModuleTableOffset relies on

@@ -246,8 +246,7 @@ namespace Seltavex.Metadata
 						for (int i = 0; i < numElements; i += 1)
 						{
 							var targType = GetElementType(blob);
-							var arg = DecodeElementType(targType, blob);
-							args[i] = arg;
+							args[i] = DecodeElementType(targType, blob);
 						}
 						return $"{baseValue}<{String.Join(", ", args)}>";
 					}
@@ -486,8 +485,7 @@ namespace Seltavex.Metadata
 				for (int i = 0; i < count; i += 1)
 				{
 					var type = GetElementType(blob);
-					var localSig = DecodeElementType(type, blob);
-					locals[i] = localSig;
+					locals[i] = DecodeElementType(type, blob);
 				}
 				return "LOCAL_SIG: {" + String.Join(", ", locals) + "}";
 			}
@@ -508,8 +506,7 @@ namespace Seltavex.Metadata
 				for (uint i = 0; i < count; i += 1)
 				{
 					var type = GetElementType(blob);
-					var typeSig = DecodeElementType(type, blob);
-					args[i] = typeSig;
+					args[i] = DecodeElementType(type, blob);
 				}
 				return "<" + String.Join(", ", args) + ">";
 			}

@@ -61,7 +61,7 @@ namespace Seltavex.Metadata
         public override string ToString()
         {
             // Every tag maps to a kind, so the null branch below cannot be reached for this type.
-            var kind = (string)null;
+            string kind = null;
             if (IsModuleToken)
                 kind = "Module";
             if (IsModuleRefToken)

@@ -3,7 +3,7 @@ using System;
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Represents a single row of the 12 table.
+    /// Represents a single row of the CustomAttribute table.
     /// </summary>
     public class CustomAttributeRow
     {

@@ -3,7 +3,7 @@ using System;
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Represents a single row of the 14 table.
+    /// Represents a single row of the DeclSecurity table.
     /// </summary>
     public class DeclSecurityRow
     {

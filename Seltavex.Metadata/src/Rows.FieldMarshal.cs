@@ -1,7 +1,7 @@
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Represents a single row of the 13 table.
+    /// Represents a single row of the FieldMarshal table.
     /// </summary>
     public class FieldMarshalRow
     {

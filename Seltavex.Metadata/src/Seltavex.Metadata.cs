@@ -185,17 +185,17 @@ namespace Seltavex.Metadata
 
         public static uint ReadFixedUInt32(this Stream stream)
         {
-            return BitConverter.ToUInt32(stream.ReadBytes(4), 0);
+            return BitConverter.ToUInt32(stream.ReadBytes(sizeof(uint)), 0);
         }
 
         public static int ReadFixedInt32(this Stream stream)
         {
-            return BitConverter.ToInt32(stream.ReadBytes(4), 0);
+            return BitConverter.ToInt32(stream.ReadBytes(sizeof(int)), 0);
         }
 
         public static long ReadFixedInt64(this Stream stream)
         {
-            return unchecked((long)BitConverter.ToUInt64(stream.ReadBytes(sizeof(ulong)), 0));
+            return BitConverter.ToInt64(stream.ReadBytes(sizeof(long)), 0);
         }
 
         public static ulong ReadFixedUInt64(this Stream stream)

@@ -323,7 +323,6 @@ namespace Seltavex.Metadata
 		public HasSemanticsToken ToHasSemanticsToken()
 		{
 			uint value = this.Value << 1;
-			value = value;
 			return new HasSemanticsToken(Skimmer, value);
 		}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Represents a token in the 12 table.
+    /// Represents a token in the CustomAttribute table.
     /// </summary>
     public readonly struct CustomAttributeToken : IEquatable<CustomAttributeToken>
     {

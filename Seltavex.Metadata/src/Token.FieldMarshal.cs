@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Seltavex.Metadata
 {
     /// <summary>
-    /// Represents a token in the 13 table.
+    /// Represents a token in the FieldMarshal table.
     /// </summary>
     public readonly struct FieldMarshalToken : IEquatable<FieldMarshalToken>
     {

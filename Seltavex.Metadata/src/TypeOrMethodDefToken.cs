@@ -54,7 +54,7 @@ namespace Seltavex.Metadata
         public override string ToString()
         {
             // With one tag bit, a kind is always set, and the throw below is never reached.
-            var kind = (string)null;
+            string kind = null;
             if (IsTypeDefToken)
                 kind = "TypeDef";
             if (IsMethodDefToken)
