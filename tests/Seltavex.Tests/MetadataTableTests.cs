@@ -12,7 +12,7 @@ using TypeLayout = Seltavex.Metadata.TypeLayout;
 namespace Seltavex.Tests
 {
     /// <summary>
-    /// J7: the skimmer's tables, tokens and heaps, each compared with System.Reflection.Metadata's
+    /// The skimmer's tables, tokens and heaps, each compared with System.Reflection.Metadata's
     /// reading of the same fixture.
     /// </summary>
     public class MetadataTableTests
