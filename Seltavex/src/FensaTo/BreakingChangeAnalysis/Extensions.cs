@@ -18,8 +18,7 @@ namespace FensaTo.BreakingChangeAnalysis
 
             for (int i = 0; i < bytes.Length; i++)
             {
-                var b = bytes[i];
-                sb.Append(b.ToString("x2"));
+                sb.Append(bytes[i].ToString("x2"));
             }
 
             return sb.ToString();

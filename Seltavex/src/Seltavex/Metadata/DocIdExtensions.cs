@@ -185,8 +185,7 @@ namespace Seltavex.Metadata
         private static string GetMemberNameForDocId(this FieldRow field)
         {
             // adapted from runtime code in DocCommentIdEmitter, poorly modularized
-            var memberName = field.Name.ToString();
-            return memberName;
+            return field.Name.ToString();
         }
 
         /// <summary>
